@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Overrides any rotation from physics, animation or parents every frame, leaving the object at -90
+/// degrees about X.
+/// </summary>
+public class PreventRotation : MonoBehaviour
+{
+    // Update is called once per frame
+    void Update()
+    {
+        // Get the transform component of the GameObject
+        Transform transform = gameObject.transform;
+
+        // Keep the rotation fixed at (-90, 0, 0)
+        transform.rotation = Quaternion.Euler(-90, 0, 0);
+    }
+}

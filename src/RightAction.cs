@@ -1,0 +1,7 @@
+using UnityEngine;
+using Fusion;
+
+public abstract class RightAction : NetworkBehaviour
+{
+    public abstract float GetDelayBetweenThrows();
+}

@@ -1,0 +1,176 @@
+using Fusion;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SniperRifle : LeftAction {
+    [SerializeField]
+    private int dmg = 30;
+    [SerializeField]
+    private int dmgOffset = 20;
+    [SerializeField]
+    private float moveSpeed = 100f;
+    [SerializeField]
+    private float lifeTimeAmount = 0.8f;
+    [SerializeField]
+    private int maxNumberOfBullets = 1;
+    [SerializeField]
+    private float reloadTime = 3f;
+    [SerializeField]
+    private NetworkPrefabRef bulletHitPlayerVFX = NetworkPrefabRef.Empty;
+    [SerializeField]
+    private NetworkPrefabRef bulletHitGroundVFX = NetworkPrefabRef.Empty;
+    [SerializeField]
+    private float delayBetweenShots = 0f;
+
+    [Networked]
+    private NetworkBool didHitSomething { get; set; } = false;
+
+    [Networked]
+    private TickTimer lifeTimeTimer { get; set; }
+    [SerializeField]
+    private LayerMask playerLayerMask;
+    [SerializeField]
+    private LayerMask groundLayerMask;
+    private Collider coll;
+    private List<LagCompensatedHit> hits = new List<LagCompensatedHit>();
+
+    [SerializeField]
+    private AudioClip fireSound;
+
+    public override void Spawned()
+    {
+        this.coll = base.GetComponent<Collider>();
+        this.lifeTimeTimer = TickTimer.CreateFromSeconds(base.Runner, lifeTimeAmount);
+        PlayFireSound(transform.position);
+    }
+
+    public override int GetMaxNumberOfBullets()
+    {
+        return maxNumberOfBullets;
+    }
+
+    public override float GetReloadTime()
+    {
+        return reloadTime;
+    }
+
+    public override float GetDelayBetweenShots()
+    {
+        return delayBetweenShots;
+    }
+
+    public override void FixedUpdateNetwork()
+    {
+        if (!(bool)this.didHitSomething)
+        {
+            this.CheckIfHitGround();
+            this.CheckIfWeHitAPlayer();
+        }
+        if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
+        {
+            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime);
+        }
+        if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
+        {
+            this.lifeTimeTimer = TickTimer.None;
+            base.Runner.Despawn(base.Object);
+        }
+        base.transform.position = new Vector2(base.transform.position.x, base.transform.position.y);
+    }
+
+    private void CheckIfHitGround()
+    {
+        Collider[] hitColliders = new Collider[10];
+        Quaternion rotation = Quaternion.identity;
+
+        var physicsScene = base.Runner.GetPhysicsScene();
+        int count = physicsScene.OverlapBox(base.transform.position, coll.bounds.size, hitColliders, rotation, groundLayerMask);
+        if (count > 0)
+        {
+            didHitSomething = true;
+            CreateHitGroundVFX(this.transform.position);
+        }
+    }
+
+    private void CheckIfWeHitAPlayer()
+    {
+        base.Runner.LagCompensation.OverlapBox(base.transform.position, coll.bounds.size, Quaternion.identity, base.Object.InputAuthority, hits, playerLayerMask);
+        if (hits.Count > 0)
+        {
+            foreach (LagCompensatedHit hit in hits)
+            {
+                if (hit.Hitbox != null)
+                {
+                    PlayerController player = hit.Hitbox.GetComponentInParent<PlayerController>();
+                    if (player.Object.InputAuthority.PlayerId != base.Object.InputAuthority.PlayerId && player.PlayerIsAlive)
+                    {
+                        if (base.Runner.IsServer)
+                        {
+                            int damage = dmg + UnityEngine.Random.Range(-dmgOffset, dmgOffset);
+                            player.GetComponent<PlayerHealthController>().Rpc_ReducePlayerHealth(damage);
+                            // Explosion (when hitting the player)
+                            CreateExplosionVFX(this.transform.position);
+                        }
+                        didHitSomething = true;
+                        break;
+                    }
+                }
+            }
+        }
+    }
+
+    private void CreateExplosionVFX(Vector3 position)
+    {
+        // Only run on the server
+        if (base.Runner.IsServer)
+        {
+            var temp = base.Runner.Spawn(bulletHitPlayerVFX, position, Quaternion.identity, base.Object.InputAuthority);
+            temp.gameObject.transform.SetParent(null);
+        }
+    }
+
+    private void CreateHitGroundVFX(Vector3 position)
+    {
+        // Only run on the server
+        if (base.Runner.IsServer)
+        {
+            base.Runner.Spawn(bulletHitGroundVFX, position, Quaternion.identity, base.Object.InputAuthority);
+        }
+    }
+
+    [Rpc(RpcSources.All, RpcTargets.All)]
+    private void RpcPlayFireSound(Vector3 position)
+    {
+        if (fireSound != null)
+        {
+            StartCoroutine(PlaySoundAtPosition(fireSound, position));
+        }
+    }
+
+    private void PlayFireSound(Vector3 position)
+    {
+        RpcPlayFireSound(position);
+    }
+
+    private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
+    {
+        // Create a temporary GameObject
+        GameObject tempAudioSource = new GameObject("TempAudioSource");
+        tempAudioSource.transform.position = position;
+
+        // Add an AudioSource component
+        AudioSource audioSource = tempAudioSource.AddComponent<AudioSource>();
+        audioSource.clip = clip;
+
+        // Set AudioSource properties
+        audioSource.spatialBlend = 1f; // 3D sound
+        audioSource.Play();
+
+        // Give the clip time to play
+        yield return new WaitForSeconds(3f);
+
+        // Destroy the temporary GameObject
+        Destroy(tempAudioSource);
+    }
+}
