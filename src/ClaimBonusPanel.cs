@@ -38,7 +38,7 @@ public class ClaimBonusPanel : MonoBehaviour
     {
         loadingMessagePanel.SetActive(true);
         SendAssetResponseBody sendAssetResponse = await userAssetManager.SendRandomAsset();
-        Asset asset = await userAssetManager.GetAssetInfo(sendAssetResponse.assetId);
+        Asset asset = sendAssetResponse == null ? null : await userAssetManager.GetAssetInfo(sendAssetResponse.assetId);
         loadingMessagePanel.SetActive(false);
         if (asset != null)
         {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Panel for viewing and changing the local player's nickname through the NetworkRunnerController.
 /// </summary>
-public class CreateNickName : MonoBehaviour
+public class CreateNickName : LobbyPanelBase
 
     #region Vars
 
@@ -79,6 +79,10 @@ public class CreateNickName : MonoBehaviour
         if (!success)
         {
             changeErrorText.text = "NickName change failed. Please try again.";
+        }
+        else
+        {
+            lobbyUIManager.ShowPanel(LobbyPanelType.MiddleSectionPanel);
         }
 
         // Realtime wait: the result label stays for 6 seconds even when Time.timeScale is 0.

@@ -5,7 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class CreateOrJoinRoom : MonoBehaviour
+public class CreateOrJoinRoom : LobbyPanelBase
 {
     [SerializeField] private Button joinRandomRoomBtn;
     [SerializeField] private Button createRoomBtn;
@@ -60,6 +60,7 @@ public class CreateOrJoinRoom : MonoBehaviour
     {
         networkRunnerController = GlobalManagers.Instance.NetworkRunnerController;
 
+        joinRandomRoomBtn.onClick.AddListener(JoinRandomRoom);
         createRoomBtn.onClick.AddListener(OpenCreateRoomPanel);
         closeRoomBtn.onClick.AddListener(CloseCreateRoomPanel);
         // The input text is read when the button is clicked, not when the listener is added.

@@ -26,6 +26,7 @@ public class Flamethrower : LeftAction
     [SerializeField] private AudioClip fireSound; // Flamethrower fire sound
 
     private Collider coll;
+    private Vector3 direction;
     private List<LagCompensatedHit> hits = new();
 
     public override void Spawned()

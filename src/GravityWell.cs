@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Fusion;
-using Fusion.Addons.KCC;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Fusion;
-using Fusion.Addons.KCC;
 
 using UnityEngine;
 

@@ -13,6 +13,7 @@ public partial class OraOraFist : NetworkBehaviour {
     private NetworkPrefabRef fistHitPlayerVFX = NetworkPrefabRef.Empty;
 
     private Collider coll;
+    private Vector3 direction;
     private List<LagCompensatedHit> hits = new List<LagCompensatedHit>();
 
     [Networked]

@@ -16,8 +16,8 @@ public class PlayerController : NetworkBehaviour, IBeforeUpdate
     [SerializeField] private Transform groundDetectionObj;
 
     [SerializeField] [Networked] private TickTimer RespawnTimer { get; set; }
-    [SerializeField] [Networked] private NetworkBool PlayerIsAlive { get; set; }
-    [SerializeField] [Networked(OnChanged = nameof(OnNicknameChanged))] private NetworkString<_16> playerName { get; set; }
+    [SerializeField] [Networked] public NetworkBool PlayerIsAlive { get; private set; }
+    [SerializeField] [Networked(OnChanged = nameof(OnNicknameChanged))] public NetworkString<_16> playerName { get; private set; }
     [Networked] private NetworkButtons buttonsPrev { get; set; }
     [Networked] private Vector2 serverNextSpawnPoint { get; set; }
     [Networked] private NetworkBool isGrounded { get; set; }

@@ -2,13 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Fusion;
-using Fusion.Addons;
-using Fusion.Addons.ConnectionManagerAddon;
 
 using UnityEngine;
 using UnityEngine.UI;
 
-using Player.Mechanics;
 
 public class PoisonGrenade : RightAction
 {

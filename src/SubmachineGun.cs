@@ -1,5 +1,4 @@
 using Fusion;
-using Fusion.Sockets;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,6 +40,7 @@ public class SubmachineGun : LeftAction
 
     private List<LagCompensatedHit> hits = new List<LagCompensatedHit>();
     private Collider coll;
+    private Vector3 direction;
     public override void Spawned()
     {
         coll = GetComponent<Collider>();

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// A canvas shown while a game is being started and hidden when the start ends.
+/// </summary>
+public class LoadingCavnasController : MonoBehaviour
+{
+    private Canvas canvas;
+    private NetworkRunnerController networkRunnerController;
+
+    private void Start()
+    {
+        canvas = GetComponent<Canvas>();
+        canvas.enabled = false;
+        networkRunnerController = GlobalManagers.Instance.NetworkRunnerController;
+        networkRunnerController.OnStartedRunnerConnection += OnStartedRunnerConnection;
+        networkRunnerController.OnStartGameFinished += OnStartGameFinished;
+    }
+
+    private void OnStartedRunnerConnection()
+    {
+        canvas.enabled = true;
+    }
+
+    private void OnStartGameFinished()
+    {
+        canvas.enabled = false;
+    }
+
+    private void OnDestroy()
+    {
+        if (networkRunnerController != null)
+        {
+            networkRunnerController.OnStartedRunnerConnection -= OnStartedRunnerConnection;
+            networkRunnerController.OnStartGameFinished -= OnStartGameFinished;
+        }
+    }
+}

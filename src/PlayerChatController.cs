@@ -1,0 +1,9 @@
+using TMPro;
+using UnityEngine;
+
+public class PlayerChatController : MonoBehaviour
+{
+    [SerializeField] private TMP_InputField inputField;
+
+    public bool IsTyping => inputField.isFocused;
+}
