@@ -135,7 +135,7 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
         else if (countdownTimer.Expired(Runner))
         {
             // Start the match timer once the countdown is over
-            if (!matchTimer.IsRunning)
+            if (!matchTimer.IsRunning && !MatchIsOver)
             {
                 matchTimer = TickTimer.CreateFromSeconds(Runner, matchTimerAmount);  // Start match timer
             }

@@ -48,11 +48,14 @@ public class UserAssetManager : MonoBehaviour
                                        // Iterate over the list of assets
         foreach (var asset in assets)
         {
-            // Maps a collection to a left-action prefab. Every asset is added without checking the
-            // result, and RemoveInvalidLeftActions runs only after the whole loop.
+            // Maps a collection to a left-action prefab. Only assets whose collection maps to one
+            // are added, so another kind's name is never registered under Empty.
             NetworkPrefabRef actionRef = itemList.GetLeftAction(asset.collectionId);
-            inventory.AddLeftActions(actionRef, asset.collectionName);
-            Debug.Log("Added item to inventory: " + asset.collectionName);
+            if (actionRef != NetworkPrefabRef.Empty)
+            {
+                inventory.AddLeftActions(actionRef, asset.collectionName);
+                Debug.Log("Added item to inventory: " + asset.collectionName);
+            }
         }
         inventory.RemoveInvalidLeftActions();
         }
@@ -66,11 +69,13 @@ public class UserAssetManager : MonoBehaviour
                                        // Iterate over the list of assets
         foreach (var asset in assets)
         {
-            // Same as the left actions: every asset is added, then RemoveInvalidRightActions runs
-            // once at the end.
+            // Same as the left actions: only assets that map to a right action are added.
             NetworkPrefabRef actionRef = itemList.GetRightAction(asset.collectionId);
-            inventory.AddRightActions(actionRef, asset.collectionName);
-            Debug.Log("Added item to inventory: " + asset.collectionName);
+            if (actionRef != NetworkPrefabRef.Empty)
+            {
+                inventory.AddRightActions(actionRef, asset.collectionName);
+                Debug.Log("Added item to inventory: " + asset.collectionName);
+            }
         }
         inventory.RemoveInvalidRightActions();
     }

@@ -7,6 +7,7 @@ using Fusion;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// Plays one typed command on the game, as a person at the screen (or a remote peer) would.

@@ -213,7 +213,7 @@ public static class Scenes
         foreach (var avatar in Avatars)
         {
             Register(Host.Prefab(avatar, Player));
-            Resources.Register("CharacterImagePrefabs/" + avatar, Host.Prefab(avatar + "Image", go => go.AddComponent<Image>()));
+            Resources.Register("CharacterImagePrefabs/" + avatar, Host.Prefab(avatar + "Image", go => go.AddComponent<Image>().sprite = Blank(avatar)));
         }
 
     }
@@ -323,7 +323,12 @@ public static class Scenes
 
     private static GameObject Register(GameObject prefab)
     {
-        config.Prefabs.Add(new NetworkPrefabSourceUnity(prefab.name, prefab.GetComponent<NetworkObject>()));
+        config.Prefabs.Add(new NetworkPrefabSourceUnity
+        {
+            name = prefab.name,
+            AssetGuid = new NetworkObjectGuid((config.Prefabs.Count + 1).ToString("x32")),
+            Prefab = prefab.GetComponent<NetworkObject>()
+        });
         return prefab;
     }
 
