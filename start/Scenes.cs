@@ -341,7 +341,7 @@ public static class Scenes
     {
         var music = Obj("BGMManager").AddComponent<BGMManager>();
         music.audioSource = music.gameObject.AddComponent<AudioSource>();
-        music.bgmClips = new[] { new AudioClip { name = clip } };
+        music.bgmClips = new[] { AudioClip.Create(clip, 44100 * 120, 2, 44100, false) };
     }
 
     private static GameObject Obj(string name, Transform parent = null, int layer = 0)
