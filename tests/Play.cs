@@ -13,8 +13,9 @@ public class Play : IDisposable
     private readonly TextWriter console = Console.Out;
     public readonly Commands Commands;
 
-    public Play(Options options = null)
+    public Play(Options options = null, string assetData = null)
     {
+        Environment.SetEnvironmentVariable("ASSETLAYER_DATA", assetData == null ? null : Path.Combine(AppContext.BaseDirectory, "assetlayer", assetData));
         Environment.SetEnvironmentVariable("FUSION_SESSIONS_DIR", Path.Combine(Path.GetTempPath(), "fusion-tests-" + Guid.NewGuid().ToString("N")));
         AssetLayer.SDK.AssetLayerSDK.Reset();
         Console.SetOut(log);
@@ -32,6 +33,15 @@ public class Play : IDisposable
             Commands.Run(line);
         }
         return log.ToString();
+    }
+
+    /// <summary>
+    /// Names the player and hosts a room of the given size: the game scene, before ready.
+    /// </summary>
+    public string HostRoom(int players = 2)
+    {
+        return Do("type inputField Ann", "click changeNicknameBtn", "click createRoomBtn", "click button" + players,
+            "type createRoomInputField Room1", "click createAndJoinRoomBtn");
     }
 
     public string Screen()
