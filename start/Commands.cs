@@ -164,6 +164,10 @@ public class Commands
         if (words[1] == "join")
         {
             var player = runner.AddRemotePlayer();
+            if (player == PlayerRef.None)
+            {
+                return;
+            }
             peers[nick] = player;
             runner.DeliverRpc(player, Object.FindObjectOfType<GameManager>(), "RPC_SetPlayerJoined", player);
             return;

@@ -263,7 +263,7 @@ public static class Scenes
         go.layer = ActionLayer;
         go.AddComponent<NetworkObject>();
         var collider = go.AddComponent<BoxCollider>();
-        collider.size = new Vector3(0.5f, 0.5f, 0.5f);
+        collider.size = new Vector3(0.4f, 0.4f, 0.4f);
         collider.isTrigger = Pickups.Contains(type);
         if (Thrown.Contains(type))
         {
