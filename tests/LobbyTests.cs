@@ -109,6 +109,21 @@ public class LobbyTests
         Assert.Contains("entryRoomBtn is disabled", play.Do("click entryRoomBtn"));
     }
 
+    [Fact]
+    public void JoiningARoomThatIsGoneFailsAndTheLobbyStays()
+    {
+        using var play = new Play();
+        using (new OtherProcess("Gone", "button2"))
+        {
+            play.Do("type inputField Ann", "click changeNicknameBtn", "wait 1");
+        }
+        var log = play.Do("click entryRoomBtn", "wait 1");
+        Assert.Contains("Failed to start the game: GameNotFound", log);
+        Assert.DoesNotContain("roomNameText: Gone", play.Screen());
+        Assert.Contains("[createRoomBtn]", play.Screen());
+        Assert.DoesNotContain("loadingText", play.Screen());
+    }
+
     /// <summary>
     /// A second start process, sharing the session folder, that hosts a room until disposed.
     /// </summary>

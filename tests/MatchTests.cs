@@ -134,18 +134,18 @@ public class MatchTests
     }
 
     [Fact]
-    public void ClaimingTheBonusSendsAWalletAssetToTheWinnerAndShowsIt()
+    public async System.Threading.Tasks.Task ClaimingTheBonusSendsAWalletAssetToTheWinnerAndShowsIt()
     {
         using var play = TwoPlayerMatch();
         Health("Dog").Rpc_ReducePlayerHealth(1000);
         play.Do("wait 61", "click actionButton", "wait 0.5");
         var screen = play.Screen();
-        var owned = AssetLayerSDK.Assets.User(new AssetUserProps()).Result.Item1;
+        var owned = (await AssetLayerSDK.Assets.User(new AssetUserProps())).Item1;
         var bonus = owned.Single(asset => asset.assetId.StartsWith("asset-9"));
         Assert.Contains($"assetNameText: {bonus.collectionName}", screen);
         Assert.Contains("assetImage <64x64>", screen);
         Assert.DoesNotContain("loadingMessageText", screen);
-        Assert.Equal(2, AssetLayerSDK.Assets.GetUserAssets(new GetUserAssetsBaseProps { walletUserId = "YOUR_WALLET_USER_ID" }).Result.Count);
+        Assert.Equal(2, (await AssetLayerSDK.Assets.GetUserAssets(new GetUserAssetsBaseProps { walletUserId = "YOUR_WALLET_USER_ID" })).Count);
 
         play.Do("click returnToLobbyButton", "wait 0.1");
         Assert.Contains("[changeNicknameBtn]", play.Screen());
