@@ -75,7 +75,7 @@ public class AssaultRifle : LeftAction
         {
             if (!didHitSomething)
             {
-                transform.Translate(transform.right * moveSpeed * Runner.DeltaTime);
+                transform.Translate(transform.right * moveSpeed * Runner.DeltaTime, Space.World);
             }
         }
         // Unlike the dagger, a hit despawns the bullet in the same tick.

@@ -120,7 +120,7 @@ public class Flamethrower : LeftAction
                 bool sameTeam = player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId;
 
                 if (sameTeam)
-                    break;
+                    continue;
 
                 if (!sameTeam)
                 {

@@ -42,7 +42,7 @@ public partial class OraOraFist : NetworkBehaviour {
         }
         if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
         {
-            base.transform.Translate(direction * this.moveSpeed * base.Runner.DeltaTime);
+            base.transform.Translate(direction * this.moveSpeed * base.Runner.DeltaTime, Space.World);
         }
         if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
         {

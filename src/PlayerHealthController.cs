@@ -68,6 +68,7 @@ public class PlayerHealthController : NetworkBehaviour
     {
         maxHealthAmount = Mathf.Max(1, maxHealthAmount - maxHealthLossAmount);
         currentHealthAmount = Mathf.Min(currentHealthAmount, maxHealthAmount);
+        SetHealthVisuals(currentHealthAmount, false);
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ public class ShotgunPellet : NetworkBehaviour {
         }
         if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
         {
-            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime);
+            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime, Space.World);
         }
         if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
         {

@@ -69,7 +69,7 @@ public class SniperRifle : LeftAction {
         }
         if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
         {
-            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime);
+            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime, Space.World);
         }
         if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
         {

@@ -64,7 +64,7 @@ public class SubmachineGun : LeftAction
         
         if(!lifeTimeTimer.ExpiredOrNotRunning(Runner) && !didHitSomething) //<-- still moving
         {
-            transform.Translate(direction * moveSpeed * Runner.DeltaTime);
+            transform.Translate(direction * moveSpeed * Runner.DeltaTime, Space.World);
         }
 
         if (lifeTimeTimer.Expired(Runner) || didHitSomething)

@@ -36,8 +36,7 @@ public static class Scenes
         ["SpeedBoost"] = typeof(SpeedBoost), ["Teleport"] = typeof(Teleport), ["Invisible"] = typeof(Invisible),
     };
 
-    private static readonly HashSet<Type> Thrown = new HashSet<Type> { typeof(Bomb), typeof(FreezeGrenade), typeof(PoisonGrenade), typeof(Block), typeof(FloatingBlock) };
-    private static readonly HashSet<Type> Pickups = new HashSet<Type> { typeof(Recovery), typeof(SpeedBoost), typeof(Teleport), typeof(Invisible) };
+    private static readonly HashSet<Type> Thrown = new HashSet<Type> { typeof(Bomb), typeof(FreezeGrenade), typeof(PoisonGrenade), typeof(Block) };
 
     private static NetworkProjectConfigAsset config;
     private static Options options;
@@ -264,7 +263,8 @@ public static class Scenes
         go.AddComponent<NetworkObject>();
         var collider = go.AddComponent<BoxCollider>();
         collider.size = new Vector3(0.4f, 0.4f, 0.4f);
-        collider.isTrigger = Pickups.Contains(type);
+        // Thrown bodies land on the ground and the floating crate is a platform; shots, mines and pickups are triggers.
+        collider.isTrigger = !Thrown.Contains(type) && type != typeof(FloatingBlock);
         if (Thrown.Contains(type))
         {
             go.AddComponent<Rigidbody>();

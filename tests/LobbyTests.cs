@@ -144,7 +144,7 @@ public class LobbyTests
             process.StandardInput.WriteLine($"type inputField Bob\nclick changeNicknameBtn\nclick createRoomBtn\nclick {playersButton}\ntype createRoomInputField {room}\nclick createAndJoinRoomBtn");
             process.StandardInput.Flush();
             var watch = Stopwatch.StartNew();
-            while (!(Directory.Exists(sessions) && Directory.EnumerateFiles(sessions).Any()) && watch.ElapsedMilliseconds < 30000)
+            while (!(Directory.Exists(sessions) && Directory.EnumerateFiles(sessions, "*.session").Any()) && watch.ElapsedMilliseconds < 30000)
             {
                 System.Threading.Thread.Sleep(100);
             }
