@@ -8,7 +8,7 @@ public class LoadingCavnasController : MonoBehaviour
     private Canvas canvas;
     private NetworkRunnerController networkRunnerController;
 
-    private void Start()
+    private void Awake()
     {
         canvas = GetComponent<Canvas>();
         canvas.enabled = false;
