@@ -25,21 +25,7 @@ namespace UnityEngine
 
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
-        public Rigidbody attachedRigidbody
-        {
-            get
-            {
-                for (Transform t = transform; t != null; t = t.parentT)
-                {
-                    Rigidbody rb = t.gameObject.GetComponent<Rigidbody>();
-                    if (rb != null)
-                    {
-                        return rb;
-                    }
-                }
-                return null;
-            }
-        }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>(true);
     }
 
     public class BoxCollider : Collider
