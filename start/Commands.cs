@@ -169,6 +169,8 @@ public class Commands
                 return;
             }
             peers[nick] = player;
+            // A client always sends input, if only an empty one.
+            runner.SetRemoteInput(player, new PlayerData());
             runner.DeliverRpc(player, Object.FindObjectOfType<GameManager>(), "RPC_SetPlayerJoined", player);
             return;
         }

@@ -221,7 +221,8 @@ public static class Scenes
     {
         go.layer = PlayerLayer;
         go.AddComponent<NetworkObject>();
-        go.AddComponent<Rigidbody>();
+        // The avatar prefab's mass.
+        go.AddComponent<Rigidbody>().mass = 20;
         go.AddComponent<BoxCollider>();
         go.AddComponent<NetworkRigidbody>();
         var controller = go.AddComponent<PlayerController>();
@@ -236,6 +237,7 @@ public static class Scenes
 
         var cam = Obj("PlayerCamera", go.transform);
         cam.AddComponent<Camera>();
+        cam.AddComponent<CinemachineVirtualCamera>().Follow = go.transform;
         var cameraController = cam.AddComponent<PlayerCameraController>();
         Set(cameraController, "impulseSource", cam.AddComponent<CinemachineImpulseSource>());
         cam.SetActive(false);
@@ -259,7 +261,8 @@ public static class Scenes
 
     private static void Action(GameObject go, Type type)
     {
-        go.layer = ActionLayer;
+        // Blocks and crates stand in the way of shots as the ground does.
+        go.layer = type == typeof(Block) || type == typeof(FloatingBlock) ? GroundLayer : ActionLayer;
         go.AddComponent<NetworkObject>();
         var collider = go.AddComponent<BoxCollider>();
         collider.size = new Vector3(0.4f, 0.4f, 0.4f);

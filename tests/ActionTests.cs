@@ -31,11 +31,12 @@ public class ActionTests
     private static GameObject[] Live(string prefab) => Object.FindObjectsOfType<NetworkObject>().Where(o => o.name == prefab + "(Clone)").Select(o => o.gameObject).ToArray();
 
     /// <summary>
-    /// The host's mouse on a world point (the camera is centred on the host's spawn point), then the gun turns.
+    /// The host's mouse on a world point (the camera is centred on the host), then the gun turns.
     /// </summary>
     private static void Aim(Play play, float x, float y)
     {
-        play.Do($"mouse {960 + (x + 9) * 108} {540 + y * 108}", "wait 0.1");
+        var camera = Camera.main.transform.position;
+        play.Do($"mouse {960 + (x - camera.x) * 108} {540 + (y - camera.y) * 108}", "wait 0.1");
     }
 
     private static void Fire(Play play, string button = "Fire1")
@@ -146,8 +147,8 @@ public class ActionTests
         Assert.Empty(Live("ShotgunC"));
         play.Do("button Fire1 up", "wait 0.5");
         Assert.InRange(100 - Health("Dog"), 3, 48);
-        // Each hit pushes for a frame; Bob's own input then sets his speed again.
-        Assert.InRange(x - X("Dog"), 0.1f, 1.4f);
+        // Each pellet pushes the 20-mass avatar 0.5 units/s for a frame; Bob's own input then sets his speed again.
+        Assert.InRange(x - X("Dog"), 0.008f, 0.07f);
     }
 
     [Fact]
@@ -214,7 +215,7 @@ public class ActionTests
         Assert.InRange(100 - Health("Dog"), 15, 24);
         Assert.Single(Live("ExplosionVFX"));
         Assert.Empty(Live("FireBall"));
-        Assert.True(X("Dog") > -2.5f);
+        Assert.True(X("Dog") > -3);
     }
 
     [Fact]
@@ -241,7 +242,7 @@ public class ActionTests
         Assert.Equal(80, Health("Dog"));
         // Ann stood inside the blast too: pushed, not hurt.
         Assert.Equal(100, Health("Fox"));
-        Assert.True(X("Fox") < -9.1f && X("Dog") > -3);
+        Assert.True(X("Fox") < -9 && X("Dog") > -3);
         Assert.Single(Live("ExplosionVFX"));
         play.Do("wait 2.5");
         Fire(play, "Fire2");
@@ -322,6 +323,31 @@ public class ActionTests
         Assert.Single(Live(block));
         play.Do("wait 0.5");
         Assert.Empty(Live(block));
+    }
+
+    [Fact]
+    public void AThrownBlockRestsNearWhereItLandsAndStopsThePeersShots()
+    {
+        using var play = Match("HandgunC", "Block");
+        Aim(play, -7, 1);
+        Fire(play, "Fire2");
+        play.Do("wait 1");
+        // It lands at about x = -3.3 and slides on for less than a unit.
+        Assert.InRange(Live("Block").Single().transform.position.x, -3, -2);
+        play.Do("peer input Bob 1", "wait 0.5", "peer input Bob 0 fire1 -9 0", "wait 1");
+        Assert.Equal(100, Health("Fox"));
+    }
+
+    [Fact]
+    public void APeerLandingOnTheFloatingCrateStaysOnIt()
+    {
+        using var play = Match("HandgunC", "FloatingCrate");
+        Aim(play, -3, 0);
+        Fire(play, "Fire2");
+        play.Do("peer input Bob 0 jet", "wait 0.3");
+        BobWalksTo(play, -7.6f);
+        play.Do("wait 2");
+        Assert.Equal(2.7, Avatar("Dog").transform.position.y, 1);
     }
 
     [Fact]

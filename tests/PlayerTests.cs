@@ -42,8 +42,9 @@ public class PlayerTests
         using var play = Match(withBob: true);
         var fox = Avatar("Fox");
         var visuals = Get<Transform>(fox.GetComponent<PlayerVisualController>(), "visuals");
+        // The axis is read in the tick of the command and each of the 30 after it.
         play.Do("axis Horizontal 1", "wait 0.5");
-        Assert.Equal(-6, fox.transform.position.x, 1);
+        Assert.Equal(-5.9, fox.transform.position.x, 2);
         Assert.Equal(1, visuals.localScale.x);
         play.Do("axis Horizontal -1", "wait 0.5", "axis Horizontal 0", "wait 0.2");
         Assert.Equal(-9, fox.transform.position.x, 0);
@@ -52,6 +53,9 @@ public class PlayerTests
 
         play.Do("mouse 0 540", "wait 0.1");
         Assert.Equal(-1, Get<Transform>(fox.GetComponent<PlayerWeaponController>(), "pivotToRotate").right.x, 2);
+        // The camera follows, so the right half of the screen stays right of the player.
+        play.Do("axis Horizontal 1", "wait 2", "axis Horizontal 0", "mouse 1500 540", "wait 0.1");
+        Assert.Equal(1, Get<Transform>(fox.GetComponent<PlayerWeaponController>(), "pivotToRotate").right.x, 2);
 
         var bob = Avatar("Dog");
         play.Do("peer input Bob -1", "wait 0.5");
@@ -73,7 +77,7 @@ public class PlayerTests
         play.Do("wait 0.3");
         Assert.Equal(0, Get<float>(fox, "currentFuel"));
         Assert.False(effect.isPlaying);
-        Assert.True(fox.transform.position.y > 5);
+        Assert.InRange(fox.transform.position.y, 1, 5);
         var rising = fox.GetComponent<Rigidbody>().velocity.y;
         play.Do("wait 0.5");
         Assert.Equal(0, Get<float>(fox, "currentFuel"));
@@ -82,6 +86,10 @@ public class PlayerTests
         play.Do("key Space up", "wait 0.5");
         Assert.Equal(100, Get<float>(fox, "currentFuel"));
         Assert.False(effect.isPlaying);
+        play.Do("wait 1");
+        Assert.Equal(0, fox.transform.position.y, 2);
+        play.Do("key Space down", "wait 0.3");
+        Assert.InRange(fox.transform.position.y, 1, 5);
     }
 
     [Fact]

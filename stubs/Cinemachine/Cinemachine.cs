@@ -1,4 +1,5 @@
-// Stand-in for Cinemachine (camera system): the impulse source records the impulses it is asked for.
+// Stand-in for Cinemachine (camera system): the impulse source records the impulses it is asked for,
+// and the virtual camera keeps over the target it follows.
 using UnityEngine;
 
 namespace Cinemachine
@@ -12,6 +13,19 @@ namespace Cinemachine
         {
             impulseCount++;
             lastImpulse = velocity;
+        }
+    }
+
+    public class CinemachineVirtualCamera : MonoBehaviour
+    {
+        public Transform Follow;
+
+        private void Update()
+        {
+            if (Follow != null)
+            {
+                transform.position = new Vector3(Follow.position.x, Follow.position.y, transform.position.z);
+            }
         }
     }
 }

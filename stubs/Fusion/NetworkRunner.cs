@@ -233,6 +233,14 @@ namespace Fusion
                 return;
             }
             Tick++;
+            var behaviours = AllBehaviours();
+            foreach (var behaviour in behaviours)
+            {
+                if (behaviour is IBeforeUpdate beforeUpdate && Live(behaviour))
+                {
+                    Safe(beforeUpdate.BeforeUpdate);
+                }
+            }
             localInput = null;
             if (ProvideInput && LocalPlayer.IsValid)
             {
@@ -242,14 +250,6 @@ namespace Fusion
                     Safe(() => callback.OnInput(this, input));
                 }
                 localInput = input.Value;
-            }
-            var behaviours = AllBehaviours();
-            foreach (var behaviour in behaviours)
-            {
-                if (behaviour is IBeforeUpdate beforeUpdate && Live(behaviour))
-                {
-                    Safe(beforeUpdate.BeforeUpdate);
-                }
             }
             foreach (var behaviour in behaviours)
             {

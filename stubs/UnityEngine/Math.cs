@@ -303,7 +303,7 @@ namespace UnityEngine
         internal bool Intersects(Bounds b)
         {
             Vector3 amin = min, amax = max, bmin = b.min, bmax = b.max;
-            return amin.x <= bmax.x && amax.x >= bmin.x && amin.y <= bmax.y && amax.y >= bmin.y && amin.z <= bmax.z && amax.z >= bmin.z;
+            return amin.x < bmax.x && amax.x > bmin.x && amin.y < bmax.y && amax.y > bmin.y && amin.z < bmax.z && amax.z > bmin.z;
         }
 
         internal float SqrDistance(Vector3 p)

@@ -280,8 +280,11 @@ namespace UnityEngine
             Vector3 v = rb.velocity;
             if (v[axis] * sign < 0)
             {
+                // Unity's default friction (0.6) takes from the sliding speed in step with the stopped speed.
+                float friction = Math.Abs(v[axis]) * 0.6f;
                 v[axis] = 0;
-                rb.velocity = v;
+                float slide = v.magnitude;
+                rb.velocity = slide > friction ? v * ((slide - friction) / slide) : Vector3.zero;
             }
         }
 
