@@ -1,3 +1,4 @@
+using System.Linq;
 using Fusion;
 using UnityEngine;
 
@@ -25,7 +26,7 @@ public class PlayerSpawnerController : SimulationBehaviour
         }
 
         int index = 0;
-        foreach (var playerAvatar in gameManager.playerUseAvatar)
+        foreach (var playerAvatar in gameManager.playerUseAvatar.Where(entry => Runner.ActivePlayers.Contains(entry.Key)))
         {
             var spawnPoint = spawnPoints[index++ % spawnPoints.Length].position;
             var playerObject = Runner.Spawn(playerAvatar.Value, spawnPoint, Quaternion.identity, playerAvatar.Key);

@@ -57,6 +57,7 @@ public class PlayerWeaponController : NetworkBehaviour, IBeforeUpdate
             if (playerController.AcceptAnyInput)
             {
                 currentPlayerPivotRotation = input.GunPivotRotation;
+                pivotToRotate.rotation = currentPlayerPivotRotation;
                 IsHoldingShootingKey = input.NetworkButtons.IsSet(PlayerController.PlayerInputButtons.Shoot);
                 if (IsHoldingShootingKey)
                 {
@@ -74,7 +75,6 @@ public class PlayerWeaponController : NetworkBehaviour, IBeforeUpdate
                 buttonsPrev = default;
             }
         }
-        pivotToRotate.rotation = currentPlayerPivotRotation;
     }
 
     /// <summary>

@@ -94,6 +94,14 @@ public class ActionTests
         Assert.All(gaps.Skip(7), gap => Assert.InRange(gap, 16, 18));
     }
 
+    [Fact]
+    public void AShotAimedAndFiredInOneInputLeavesFromTheAimedSide()
+    {
+        using var play = Match("HandgunC");
+        play.Do("peer input Bob 0 fire1 -9 0");
+        Assert.True(Live("HandgunC").Single().transform.position.x < -4);
+    }
+
     [Theory]
     [InlineData("HandgunC", 6, 9)]
     [InlineData("AssaultRifleC", 5, 14)]

@@ -80,7 +80,7 @@ public class LobbyTests
     }
 
     [Fact]
-    public void RoomsOfAnotherProcessAreListedAndJoined()
+    public void ARoomHostedByAnotherProcessIsListedOnceAndClickingItStartsAClientOfThatSession()
     {
         using var play = new Play();
         using var other = new OtherProcess("BobsRoom", "button2");

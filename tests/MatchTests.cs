@@ -45,13 +45,14 @@ public class MatchTests
     }
 
     [Fact]
-    public void APlayerWhoLeftIsNotWaitedFor()
+    public void APlayerWhoLeftIsNotWaitedForAndGetsNoAvatar()
     {
         using var play = new Play();
         play.HostRoom(3);
-        play.Do("peer join Bob", "peer join Cid", "peer leave Cid", "click readyButton", "peer ready Bob Frog", "wait 0.1");
+        play.Do("peer join Bob", "peer join Cid", "peer ready Cid Frog", "peer leave Cid", "click readyButton", "peer ready Bob Dog", "wait 0.1");
         Assert.True(GameManager.GameStarted);
         Assert.True(GameManager.isGameStarted);
+        Assert.Equal(new[] { "Dog(Clone)", "Fox(Clone)" }, Object.FindObjectsOfType<PlayerController>().Select(avatar => avatar.name).OrderBy(name => name));
     }
 
     [Fact]
