@@ -7,8 +7,11 @@ public class GlobalManagers : MonoBehaviour
 {
     public static GlobalManagers Instance { get; private set; }
 
-    [field: SerializeField] public NetworkRunnerController NetworkRunnerController { get; private set; }
-    [field: SerializeField] public ObjectPoolingManager ObjectPoolingManager { get; private set; }
+    [SerializeField] private NetworkRunnerController networkRunnerController;
+    [SerializeField] private ObjectPoolingManager objectPoolingManager;
+
+    public NetworkRunnerController NetworkRunnerController => networkRunnerController;
+    public ObjectPoolingManager ObjectPoolingManager => objectPoolingManager;
 
     public GameManager GameManager { get; set; }
     public CreateNickName CreateNickName { get; set; }

@@ -8,16 +8,17 @@ public class LobbyPanelBase : MonoBehaviour
 {
     public enum LobbyPanelType
     {
-        None,
         CreateNicknamePanel,
         MiddleSectionPanel
     }
 
-    [field: SerializeField] public LobbyPanelType PanelType { get; private set; }
+    [SerializeField] private LobbyPanelType panelType;
+
+    public LobbyPanelType PanelType => panelType;
 
     protected LobbyUIManager lobbyUIManager;
 
-    public virtual void InitPanel(LobbyUIManager uiManager)
+    public void InitPanel(LobbyUIManager uiManager)
     {
         lobbyUIManager = uiManager;
     }

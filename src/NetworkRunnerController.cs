@@ -91,19 +91,4 @@ public class NetworkRunnerController : MonoBehaviour, INetworkRunnerCallbacks
     {
         GlobalManagers.Instance.CreateOrJoinRoom.CreateRoomList(sessionList);
     }
-
-    public void OnPlayerJoined(NetworkRunner runner, PlayerRef player)
-    {
-        Debug.Log($"Player joined: {player}");
-    }
-
-    public void OnPlayerLeft(NetworkRunner runner, PlayerRef player)
-    {
-        Debug.Log($"Player left: {player}");
-    }
-
-    public void OnShutdown(NetworkRunner runner, ShutdownReason shutdownReason)
-    {
-        Debug.Log($"Runner shut down: {shutdownReason}");
-    }
 }

@@ -6,7 +6,6 @@ using Fusion;
 using UnityEngine;
 using UnityEngine.UI;
 
-
 public class PoisonGrenade : RightAction
 {
     [SerializeField]

@@ -75,8 +75,8 @@ public static class Scenes
     {
         var globals = Obj("GlobalManagers");
         var globalManagers = globals.AddComponent<GlobalManagers>();
-        Set(globalManagers, "NetworkRunnerController", globals.AddComponent<NetworkRunnerController>());
-        Set(globalManagers, "ObjectPoolingManager", globals.AddComponent<ObjectPoolingManager>());
+        Set(globalManagers, "networkRunnerController", globals.AddComponent<NetworkRunnerController>());
+        Set(globalManagers, "objectPoolingManager", globals.AddComponent<ObjectPoolingManager>());
 
         var canvas = Obj("LobbyCanvas").AddComponent<Canvas>().transform;
         var loadingCanvas = Host.Prefab("LoadingCanvas", go =>
@@ -92,7 +92,7 @@ public static class Scenes
         var incorrect = Obj("incorrectChangeNickNameLabel", nickPanel.transform);
         correct.SetActive(false);
         incorrect.SetActive(false);
-        Wire(nickPanel, "PanelType", LobbyPanelBase.LobbyPanelType.CreateNicknamePanel,
+        Wire(nickPanel, "panelType", LobbyPanelBase.LobbyPanelType.CreateNicknamePanel,
             "playerNickNameTMP", Text("playerNickNameTMP", nickPanel.transform), "inputField", Field("inputField", nickPanel.transform),
             "correctChangeNickNameLabel", correct, "incorrectChangeNickNameLabel", incorrect,
             "changeErrorText", Text("changeErrorText", incorrect.transform), "changeNicknameBtn", Btn("changeNicknameBtn", nickPanel.transform));
@@ -106,7 +106,7 @@ public static class Scenes
             entry.numberOfPlayersText = Text("numberOfPlayersText", go.transform);
             entry.entryRoomBtn = Btn("entryRoomBtn", go.transform);
         });
-        Wire(roomPanel, "PanelType", LobbyPanelBase.LobbyPanelType.MiddleSectionPanel,
+        Wire(roomPanel, "panelType", LobbyPanelBase.LobbyPanelType.MiddleSectionPanel,
             "joinRandomRoomBtn", Btn("joinRandomRoomBtn", roomPanel.transform), "createRoomBtn", Btn("createRoomBtn", roomPanel.transform),
             "createRoomPanel", createRoomPanel, "closeRoomBtn", Btn("closeRoomBtn", createRoomPanel.transform),
             "createAndJoinRoomBtn", Btn("createAndJoinRoomBtn", createRoomPanel.transform),
@@ -390,13 +390,13 @@ public static class Scenes
     }
 
     /// <summary>
-    /// Sets a serialized field, or the field behind a serialized property, as the inspector would.
+    /// Sets a serialized field as the inspector would.
     /// </summary>
     public static void Set(object target, string name, object value)
     {
         foreach (var field in Fields(target.GetType()))
         {
-            if (field.Name == name || field.Name == "<" + name + ">k__BackingField")
+            if (field.Name == name)
             {
                 field.SetValue(target, value);
                 return;

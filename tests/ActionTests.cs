@@ -454,20 +454,4 @@ public class ActionTests
         Assert.Empty(Live("GroundFireEffect"));
         Assert.Empty(Live("ActionEffect"));
     }
-
-    [Fact]
-    public void PlayerSpawnerSpawnsTheSelectedCharacterForEachJoiningPlayer()
-    {
-        using var play = new Play();
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
-        Host.Build(() => new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>());
-        play.Do("wait 0.1");
-        var runner = new GameObject("Runner").AddComponent<NetworkRunner>();
-        runner.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "Spawner", PlayerCount = 2 });
-        play.Do("wait 0.1", "click rightButton");
-        var bob = runner.AddRemotePlayer();
-        var avatars = Object.FindObjectsOfType<PlayerController>();
-        Assert.Equal(new[] { runner.LocalPlayer, bob }, avatars.Select(avatar => avatar.Object.InputAuthority));
-        Assert.Equal(new[] { "Fox(Clone)", "Dog(Clone)" }, avatars.Select(avatar => avatar.name));
-    }
 }

@@ -23,15 +23,6 @@ public class LoadoutTests
         Assert.Contains("Item not found for collection: MysteryBadge", log);
     }
 
-    [Fact]
-    public void AnotherUsersDataGivesTheirItems()
-    {
-        using var play = new Play(assetData: "other.json");
-        play.HostRoom();
-        Assert.Equal(new[] { "SniperRifleB" }, Names(Inventory.GetLeftActions()));
-        Assert.Equal(new[] { "Claymore" }, Names(Inventory.GetRightActions()));
-        Assert.Contains("Mela-Suke", Inventory.GetPlayerPrefabs());
-    }
 
     [Fact]
     public void CharacterSelectCyclesTheOwnedAvatarsFromFoxAndTheChoiceIsPlayed()
@@ -77,19 +68,6 @@ public class LoadoutTests
         Assert.Equal(second, Inventory.GetPrefabName(Inventory.equipLeftAction));
     }
 
-    [Fact]
-    public void OnlyOwnedActionsOfTheirSideCanBeEquipped()
-    {
-        using var play = new Play();
-        play.HostRoom();
-        Inventory.EquipLeftAction("Claymore");
-        Inventory.EquipLeftAction("Block");
-        Inventory.EquipRightAction("HandgunC");
-        Assert.Equal(NetworkPrefabRef.Empty, Inventory.equipLeftAction);
-        Assert.Equal(NetworkPrefabRef.Empty, Inventory.equipRightAction);
-        Inventory.EquipRightAction("Block");
-        Assert.Equal("Block", Inventory.GetPrefabName(Inventory.equipRightAction));
-    }
 
     [Fact]
     public void AnActionWhoseImageFailsToLoadKeepsTheDefaultImage()

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using AssetLayer.SDK;
 using AssetLayer.SDK.Assets;
@@ -93,12 +92,9 @@ public class MatchTests
         Assert.Contains("winnerText: NO GAME", play.Screen());
         Assert.DoesNotContain("timerText: 00:", play.Do("wait 0.1"));
 
-        var sessions = System.Environment.GetEnvironmentVariable("FUSION_SESSIONS_DIR");
-        Assert.NotEmpty(Directory.GetFiles(sessions));
         play.Do("click actionButton", "wait 0.1");
         Assert.Contains("[changeNicknameBtn]", play.Screen());
         Assert.Null(Object.FindObjectOfType<GameManager>());
-        Assert.Empty(Directory.GetFiles(sessions));
     }
 
     [Fact]

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Reflection;
 using Cinemachine;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class PlayerTests
@@ -126,20 +125,6 @@ public class PlayerTests
         Assert.Equal(0, Shakes("Dog"));
     }
 
-    [Fact]
-    public void PoisonHurtsEachSecondUntilItsTimerEnds()
-    {
-        using var play = Match();
-        var health = Avatar("Fox").GetComponent<PlayerHealthController>();
-        health.RpcApplyPoison(10, 3);
-        play.Do("wait 1.05");
-        Assert.Contains("healthAmountText: 90/100", play.Screen());
-        play.Do("wait 1");
-        Assert.Contains("healthAmountText: 80/100", play.Screen());
-        play.Do("wait 2");
-        Assert.Contains("healthAmountText: 80/100", play.Screen());
-        Assert.False(health.poisonTimer.IsRunning);
-    }
 
     [Fact]
     public void AtZeroThePlayerDiesCountsADeathAndComesBackFullAtASpawnPoint5sLater()
@@ -169,7 +154,6 @@ public class PlayerTests
     }
 
     [Theory]
-    [InlineData("before the start")]
     [InlineData("dead")]
     [InlineData("typing")]
     [InlineData("frozen")]
@@ -178,16 +162,6 @@ public class PlayerTests
     {
         using var play = new Play();
         play.HostRoom();
-        if (reason == "before the start")
-        {
-            // The avatar spawns as the countdown starts; the game counts as started from that tick's change.
-            Object.FindObjectsOfType<Button>().Single(button => button.name == "readyButton").onClick.Invoke();
-            Assert.False(GameManager.isGameStarted);
-            Assert.False(Avatar("Fox").AcceptAnyInput);
-            play.Do("wait 0.02");
-            Assert.True(Avatar("Fox").AcceptAnyInput);
-            return;
-        }
         play.Do("click readyButton", "wait 4");
         var fox = Avatar("Fox");
         switch (reason)

@@ -1,4 +1,4 @@
-// Stand-in for Cinemachine (camera system): the impulse source records the impulses it is asked for,
+// Stand-in for Cinemachine (camera system): the impulse source counts the impulses it is asked for,
 // and the virtual camera keeps over the target it follows.
 using UnityEngine;
 
@@ -7,12 +7,10 @@ namespace Cinemachine
     public class CinemachineImpulseSource : MonoBehaviour
     {
         public int impulseCount { get; private set; }
-        public Vector3 lastImpulse { get; private set; }
 
         public void GenerateImpulse(Vector3 velocity)
         {
             impulseCount++;
-            lastImpulse = velocity;
         }
     }
 

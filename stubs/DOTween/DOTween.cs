@@ -7,7 +7,6 @@ namespace DG.Tweening
 {
     public enum Ease
     {
-        Unset,
         OutBack,
         InOutBounce
     }
@@ -19,7 +18,6 @@ namespace DG.Tweening
         internal Vector3 to;
         internal float duration;
         internal float elapsed;
-        internal Ease ease = Ease.Unset;
         internal Action onComplete;
     }
 
@@ -31,7 +29,6 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
-            t.ease = ease;
             return t;
         }
 
@@ -56,7 +53,7 @@ namespace DG.Tweening
     {
         internal static readonly List<Tween> tweens = new List<Tween>();
 
-        // Linear in time; the ease is kept but not applied.
+        // Linear in time; the ease is not applied.
         internal static void Step()
         {
             foreach (Tween t in tweens.ToArray())

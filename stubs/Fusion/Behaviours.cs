@@ -60,11 +60,10 @@ namespace Fusion
         }
     }
 
-    // A box (BoxExtents = half size) around the object's position + Offset, found by Runner.LagCompensation.
+    // A box (BoxExtents = half size) around the object's position, found by Runner.LagCompensation.
     public class Hitbox : MonoBehaviour
     {
         public Vector3 BoxExtents = new Vector3(0.5f, 0.5f, 0.5f);
-        public Vector3 Offset;
     }
 
     // Runner.LagCompensation: queries against the current hitboxes (no history is kept).
@@ -100,7 +99,7 @@ namespace Fusion
                     continue;
                 }
                 var e = hitbox.BoxExtents;
-                if (meets(hitbox.transform.position + hitbox.Offset, new Vector3(Mathf.Abs(e.x), Mathf.Abs(e.y), Mathf.Abs(e.z))))
+                if (meets(hitbox.transform.position, new Vector3(Mathf.Abs(e.x), Mathf.Abs(e.y), Mathf.Abs(e.z))))
                 {
                     hits.Add(new LagCompensatedHit { Hitbox = hitbox, GameObject = hitbox.gameObject });
                 }

@@ -15,9 +15,6 @@ namespace Fusion
 {
     public class NetworkRunner : MonoBehaviour
     {
-        // Every runner that is running or polling the session list (for the host).
-        public static readonly List<NetworkRunner> Instances = new List<NetworkRunner>();
-
         private readonly List<INetworkRunnerCallbacks> callbacks = new List<INetworkRunnerCallbacks>();
         private readonly List<NetworkObject> objects = new List<NetworkObject>();
         private readonly List<SimulationBehaviour> sceneBehaviours = new List<SimulationBehaviour>();
@@ -73,7 +70,7 @@ namespace Fusion
                     : joined.PlayerCount >= joined.MaxPlayers ? ShutdownReason.GameIsFull
                     : null;
             }
-            else if (mode != GameMode.Single && !string.IsNullOrEmpty(name) && sessions.Exists(s => s.Name == name))
+            else if (!string.IsNullOrEmpty(name) && sessions.Exists(s => s.Name == name))
             {
                 failure = ShutdownReason.GameIdAlreadyExists;
             }
@@ -95,15 +92,8 @@ namespace Fusion
                 MaxPlayers = joined?.MaxPlayers ?? args.PlayerCount ?? 10,
                 Owner = this
             };
-            LocalPlayer = mode == GameMode.Server ? PlayerRef.None : new PlayerRef(nextPlayerId++);
-            if (LocalPlayer.IsValid)
-            {
-                players.Add(LocalPlayer);
-            }
-            if (!Instances.Exists(r => ReferenceEquals(r, this)))
-            {
-                Instances.Add(this);
-            }
+            LocalPlayer = new PlayerRef(nextPlayerId++);
+            players.Add(LocalPlayer);
             Subscribe();
 
             if (args.Scene.IsValid)
@@ -128,10 +118,7 @@ namespace Fusion
                 }
             }
             UpdateSession();
-            if (LocalPlayer.IsValid)
-            {
-                PlayerJoined(LocalPlayer);
-            }
+            PlayerJoined(LocalPlayer);
             return Task.FromResult(new StartGameResult { Ok = true, ShutdownReason = ShutdownReason.Ok });
         }
 
@@ -140,10 +127,6 @@ namespace Fusion
             inLobby = true;
             lobbyState = null;
             lobbyFrames = 0;
-            if (!Instances.Exists(r => ReferenceEquals(r, this)))
-            {
-                Instances.Add(this);
-            }
             Subscribe();
             PollLobby();
             return Task.FromResult(new StartGameResult { Ok = true, ShutdownReason = ShutdownReason.Ok });
@@ -179,10 +162,6 @@ namespace Fusion
         {
             closed = true;
             Stop();
-            foreach (var callback in callbacks.ToArray())
-            {
-                Safe(() => callback.OnShutdown(this, reason));
-            }
             Destroy(this);
         }
 
@@ -200,7 +179,6 @@ namespace Fusion
                 Host.NetworkTick -= OnNetworkTick;
                 subscribed = false;
             }
-            Instances.RemoveAll(r => ReferenceEquals(r, this));
         }
 
         private void OnDestroy()
@@ -391,17 +369,7 @@ namespace Fusion
                 Debug.LogError("Spawn: the runner is not running");
                 return null;
             }
-            NetworkObject instance;
-            bool fromPool = pool != null && index >= 0;
-            if (fromPool)
-            {
-                instance = pool.AcquireInstance(this, new NetworkPrefabInfo { Prefab = new NetworkPrefabId { Index = index } });
-            }
-            else
-            {
-                var t = prefab.transform;
-                instance = Instantiate(prefab.gameObject, position ?? t.position, rotation ?? t.rotation).GetComponent<NetworkObject>();
-            }
+            var instance = pool.AcquireInstance(this, new NetworkPrefabInfo { Prefab = new NetworkPrefabId { Index = index } });
             if (position.HasValue)
             {
                 instance.transform.position = position.Value;
@@ -411,7 +379,7 @@ namespace Fusion
                 instance.transform.rotation = rotation.Value;
             }
             instance.InputAuthority = inputAuthority ?? PlayerRef.None;
-            instance.FromPool = fromPool;
+            instance.FromPool = true;
             instance.IsSceneObject = false;
             Attach(instance, true);
             return instance;
@@ -527,10 +495,6 @@ namespace Fusion
                     Safe(() => left.PlayerLeft(player));
                 }
             }
-            foreach (var callback in callbacks.ToArray())
-            {
-                Safe(() => callback.OnPlayerLeft(this, player));
-            }
         }
 
         public void SetRemoteInput(PlayerRef player, INetworkInput input)
@@ -539,7 +503,7 @@ namespace Fusion
         }
 
         // Runs an [Rpc] method as sent by a remote player: a trailing RpcInfo gets the source, args are converted.
-        public object DeliverRpc(PlayerRef source, NetworkBehaviour behaviour, string method, params object[] args)
+        public void DeliverRpc(PlayerRef source, NetworkBehaviour behaviour, string method, params object[] args)
         {
             MethodInfo target = null;
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -550,7 +514,7 @@ namespace Fusion
             if (target == null)
             {
                 Debug.LogError($"DeliverRpc: {behaviour.GetType().Name} has no method {method}");
-                return null;
+                return;
             }
             var parameters = target.GetParameters();
             var values = new object[parameters.Length];
@@ -562,37 +526,18 @@ namespace Fusion
                 {
                     values[i] = RpcInfo.FromRemote(source);
                 }
-                else if (next < args.Length)
+                else
                 {
                     values[i] = ConvertArg(args[next++], type);
                 }
-                else
-                {
-                    values[i] = parameters[i].HasDefaultValue ? parameters[i].DefaultValue : type.IsValueType ? Activator.CreateInstance(type) : null;
-                }
             }
-            object result = null;
-            Safe(() => result = target.Invoke(behaviour, values));
+            Safe(() => target.Invoke(behaviour, values));
             CheckChanges();
-            return result;
         }
 
         private static object ConvertArg(object value, Type type)
         {
-            if (value == null || type.IsInstanceOfType(value))
-            {
-                return value;
-            }
-            var implicitOperator = type.GetMethod("op_Implicit", new[] { value.GetType() });
-            if (implicitOperator != null && implicitOperator.ReturnType == type)
-            {
-                return implicitOperator.Invoke(null, new[] { value });
-            }
-            if (type.IsEnum)
-            {
-                return value is string text ? Enum.Parse(type, text, true) : Enum.ToObject(type, value);
-            }
-            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            return type.IsInstanceOfType(value) ? value : type.GetMethod("op_Implicit", new[] { value.GetType() }).Invoke(null, new[] { value });
         }
 
         private void PlayerJoined(PlayerRef player)
@@ -603,10 +548,6 @@ namespace Fusion
                 {
                     Safe(() => joined.PlayerJoined(player));
                 }
-            }
-            foreach (var callback in callbacks.ToArray())
-            {
-                Safe(() => callback.OnPlayerJoined(this, player));
             }
         }
 
@@ -629,7 +570,7 @@ namespace Fusion
 
         internal void WriteSessionFile()
         {
-            if (!IsRunning || !(GameMode == GameMode.Host || GameMode == GameMode.Server))
+            if (!IsRunning || GameMode != GameMode.Host)
             {
                 return;
             }

@@ -6,8 +6,6 @@ namespace Fusion
 {
     public enum GameMode
     {
-        Single,
-        Server,
         Host,
         Client,
         AutoHostOrClient
@@ -89,9 +87,6 @@ namespace Fusion
     {
         void OnInput(NetworkRunner runner, NetworkInput input);
         void OnSessionListUpdated(NetworkRunner runner, List<SessionInfo> sessionList);
-        void OnPlayerJoined(NetworkRunner runner, PlayerRef player);
-        void OnPlayerLeft(NetworkRunner runner, PlayerRef player);
-        void OnShutdown(NetworkRunner runner, ShutdownReason shutdownReason);
     }
 
     public interface INetworkObjectPool

@@ -1,4 +1,4 @@
-// Stand-in for Sirenix.OdinInspector (Odin Inspector): a MonoBehaviour whose every instance field is serialized (Instantiate copies them all).
+// Stand-in for Sirenix.OdinInspector (Odin Inspector): SerializedMonoBehaviour, a plain MonoBehaviour here (what derives from it lives in a scene and is never instantiated).
 using UnityEngine;
 
 namespace Sirenix.OdinInspector

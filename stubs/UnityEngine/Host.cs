@@ -3,9 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
-using Sirenix.OdinInspector;
 
 namespace UnityEngine
 {
@@ -46,8 +44,6 @@ namespace UnityEngine
             Engine.time = 0;
             Engine.realtime = 0;
             Engine.frameCount = 0;
-            Time.timeScale = 1f;
-            Physics.gravity = new Vector3(0, -9.81f, 0);
             Random.InitState(0);
         }
 
@@ -124,16 +120,6 @@ namespace UnityEngine
             DG.Tweening.TweenRunner.Step();
             Engine.ProcessDestroys();
         }
-
-        public static void RunFrames(int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                Frame();
-            }
-        }
-
-        public static void RunSeconds(float seconds) => RunFrames((int)Math.Ceiling(seconds * 60 - 1e-4));
     }
 
     internal static partial class Engine
@@ -631,14 +617,13 @@ namespace UnityEngine
             list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(Object); t = t.BaseType)
             {
-                bool odin = typeof(SerializedMonoBehaviour).IsAssignableFrom(t) && t != typeof(SerializedMonoBehaviour);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }
-                    if (odin || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType)))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serializable(f.FieldType))
                     {
                         list.Add(f);
                     }
@@ -648,81 +633,15 @@ namespace UnityEngine
             return list;
         }
 
+        // Plain values, references to objects and the engine's own structs; the prefabs hold no collections.
         static bool Serializable(Type t)
         {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
-            {
-                return true;
-            }
-            if (t.IsArray)
-            {
-                return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
-            }
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return Serializable(t.GetGenericArguments()[0]);
-            }
-            if (t.Assembly == typeof(object).Assembly || typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface)
-            {
-                return false;
-            }
-            return t.Assembly == typeof(Object).Assembly && t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsValueType && t.Assembly == typeof(Object).Assembly;
         }
 
         static object CloneValue(object value, Dictionary<Object, Object> map)
         {
-            if (value == null)
-            {
-                return null;
-            }
-            if (value is Object o)
-            {
-                return map.TryGetValue(o, out Object mapped) ? mapped : o;
-            }
-            Type t = value.GetType();
-            if (t.IsValueType || value is string || value is Delegate)
-            {
-                return value;
-            }
-            if (value is Array array)
-            {
-                Array copy = Array.CreateInstance(t.GetElementType(), array.Length);
-                for (int i = 0; i < array.Length; i++)
-                {
-                    copy.SetValue(CloneValue(array.GetValue(i), map), i);
-                }
-                return copy;
-            }
-            if (value is IDictionary dict)
-            {
-                IDictionary copy = (IDictionary)Activator.CreateInstance(t);
-                foreach (DictionaryEntry e in dict)
-                {
-                    copy[CloneValue(e.Key, map)] = CloneValue(e.Value, map);
-                }
-                return copy;
-            }
-            if (value is IList list && t.IsGenericType)
-            {
-                IList copy = (IList)Activator.CreateInstance(t);
-                foreach (object item in list)
-                {
-                    copy.Add(CloneValue(item, map));
-                }
-                return copy;
-            }
-            if (t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly)
-            {
-                object copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                    ? Activator.CreateInstance(t, true)
-                    : RuntimeHelpers.GetUninitializedObject(t);
-                foreach (FieldInfo f in SerializedFields(t))
-                {
-                    f.SetValue(copy, CloneValue(f.GetValue(value), map));
-                }
-                return copy;
-            }
-            return value;
+            return value is Object o && map.TryGetValue(o, out Object mapped) ? mapped : value;
         }
 
         // Coroutines.

@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum ForceMode
     {
         Force = 0,
-        Acceleration = 5,
         Impulse = 1,
         VelocityChange = 2
     }
@@ -47,8 +46,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f;
-        public bool useGravity = true;
-        public bool isKinematic;
         Vector3 currentVelocity;
 
         public Vector3 velocity
@@ -63,23 +60,14 @@ namespace UnityEngine
             set => transform.position = value;
         }
 
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            if (isKinematic)
-            {
-                return;
-            }
             float dt = Time.fixedDeltaTime;
             float m = mass > 0 ? mass : 1f;
             switch (mode)
             {
                 case ForceMode.Force:
                     currentVelocity += force * (dt / m);
-                    break;
-                case ForceMode.Acceleration:
-                    currentVelocity += force * dt;
                     break;
                 case ForceMode.Impulse:
                     currentVelocity += force / m;
@@ -93,13 +81,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
-
         public static PhysicsScene defaultPhysicsScene => default;
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity, -1);
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation) => OverlapBox(center, halfExtents, orientation, -1);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
@@ -112,19 +94,7 @@ namespace UnityEngine
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
             Engine.Query(layerMask, c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 
-        public static void IgnoreCollision(Collider collider1, Collider collider2) => IgnoreCollision(collider1, collider2, true);
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
-        {
-            if (ignore)
-            {
-                Engine.ignored.Add(Engine.Pair(collider1, collider2));
-            }
-            else
-            {
-                Engine.ignored.Remove(Engine.Pair(collider1, collider2));
-            }
-        }
+        public static void IgnoreCollision(Collider collider1, Collider collider2) => Engine.ignored.Add(Engine.Pair(collider1, collider2));
     }
 
     public struct PhysicsScene
@@ -173,11 +143,7 @@ namespace UnityEngine
 
         internal static void PhysicsStep()
         {
-            float dt = Time.fixedDeltaTime * Time.timeScale;
-            if (dt <= 0)
-            {
-                return;
-            }
+            float dt = Time.fixedDeltaTime;
             List<Collider> colliders = LiveColliders();
             Dictionary<Collider, Rigidbody> bodyOf = new Dictionary<Collider, Rigidbody>();
             List<Collider> statics = new List<Collider>();
@@ -197,14 +163,12 @@ namespace UnityEngine
                 }
                 foreach (Component comp in go.components.ToArray())
                 {
-                    if (!(comp is Rigidbody rb) || rb.isKinematic)
+                    if (!(comp is Rigidbody rb))
                     {
                         continue;
                     }
-                    if (rb.useGravity)
-                    {
-                        rb.velocity += Physics.gravity * dt;
-                    }
+                    // Unity's default gravity.
+                    rb.velocity += new Vector3(0, -9.81f, 0) * dt;
                     rb.position += rb.velocity * dt;
                     foreach (Collider own in colliders)
                     {

@@ -7,11 +7,9 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime => 1f / 60f;
-        public static float deltaTime => fixedDeltaTime * timeScale;
+        public static float deltaTime => fixedDeltaTime;
         public static float time => (float)Engine.time;
-        public static float realtimeSinceStartup => (float)Engine.realtime;
     }
 
     public static class Debug
@@ -29,17 +27,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
         Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        LeftShift = 304,
-        Mouse0 = 323, Mouse1
+        Space = 32
     }
 
     public static class Input
@@ -100,7 +89,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5f;
+        const float orthographicSize = 5f;
 
         public static Camera main
         {
@@ -206,7 +195,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => parameters[name] = true;
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
     }
 
     public class Renderer : Component

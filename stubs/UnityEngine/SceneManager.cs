@@ -8,17 +8,6 @@ namespace UnityEngine.SceneManagement
     {
         internal static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
 
-        public static void LoadScene(string sceneName)
-        {
-            int index = scenes.FindIndex(s => s.name == sceneName);
-            if (index < 0)
-            {
-                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
-                return;
-            }
-            LoadScene(index);
-        }
-
         public static void LoadScene(int sceneBuildIndex)
         {
             if (sceneBuildIndex < 0 || sceneBuildIndex >= scenes.Count)
