@@ -541,7 +541,7 @@ namespace UnityEngine
         }
 
         // Instantiate: fresh components, serialized fields copied, references inside the hierarchy remapped.
-        internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
+        internal static Object Clone(Object original, Transform parent)
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
@@ -565,11 +565,6 @@ namespace UnityEngine
                 if (parent != null)
                 {
                     root.transform.SetParent(parent, false);
-                }
-                if (placed)
-                {
-                    root.transform.position = position;
-                    root.transform.rotation = rotation;
                 }
             }
             finally

@@ -67,17 +67,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object =>
-            (T)Engine.Clone(original, null, false, Vector3.zero, Quaternion.identity);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Engine.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Engine.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Engine.Clone(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
 
         public static T FindObjectOfType<T>() where T : Object
         {
@@ -103,10 +95,6 @@ namespace UnityEngine
         internal bool activeFlag = true;
         internal bool isAsset;
         internal bool dontDestroy;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name)
         {
