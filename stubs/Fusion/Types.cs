@@ -178,7 +178,6 @@ namespace Fusion
         public string Value => value ?? "";
 
         public static implicit operator NetworkString<TSize>(string text) => new NetworkString<TSize>(text);
-        public static implicit operator string(NetworkString<TSize> s) => s.Value;
         public bool Equals(NetworkString<TSize> other) => Value == other.Value;
         public override bool Equals(object obj) => obj is NetworkString<TSize> other && Equals(other);
         public override int GetHashCode() => Value.GetHashCode();

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime => 1f / 60f;
         public static float deltaTime => fixedDeltaTime;
-        public static float time => (float)Engine.time;
     }
 
     public static class Debug
@@ -174,8 +173,6 @@ namespace UnityEngine
             playing = true;
             startedAt = Engine.realtime;
         }
-
-        public void Stop() => playing = false;
     }
 
     public class ParticleSystem : Component
