@@ -51,8 +51,9 @@ public static class Scenes
         Host.Reset();
         if (!registered)
         {
-            Host.RegisterScene("Lobby", BuildLobby);
-            Host.RegisterScene("Game", BuildGame);
+            // Build order: 0 the lobby, 1 the game.
+            Host.RegisterScene(BuildLobby);
+            Host.RegisterScene(BuildGame);
             registered = true;
         }
         BuildPrefabs();

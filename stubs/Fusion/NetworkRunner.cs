@@ -76,7 +76,7 @@ namespace Fusion
             }
             if (failure != null)
             {
-                Close(failure.Value);
+                Close();
                 return Task.FromResult(new StartGameResult { Ok = false, ShutdownReason = failure.Value });
             }
 
@@ -153,12 +153,12 @@ namespace Fusion
                 }
             }
             sceneBehaviours.Clear();
-            Close(ShutdownReason.Ok);
+            Close();
             return Task.CompletedTask;
         }
 
-        // Stops everything, tells the callbacks and removes the runner component.
-        private void Close(ShutdownReason reason)
+        // Stops everything and removes the runner component.
+        private void Close()
         {
             closed = true;
             Stop();
@@ -344,7 +344,7 @@ namespace Fusion
                 Debug.LogError($"Spawn: no prefab with the ref {prefab}");
                 return null;
             }
-            return Spawn(index, NetworkProjectConfigAsset.Global.Prefabs[index].Prefab, position, rotation, inputAuthority);
+            return Spawn(index, position, rotation, inputAuthority);
         }
 
         public NetworkObject Spawn(GameObject prefab, Vector3? position = null, Quaternion? rotation = null, PlayerRef? inputAuthority = null)
@@ -359,10 +359,10 @@ namespace Fusion
                 Debug.LogError("Spawn: the prefab has no NetworkObject");
                 return null;
             }
-            return Spawn(NetworkProjectConfigAsset.IndexOf(e => e.Prefab == prefab), prefab, position, rotation, inputAuthority);
+            return Spawn(NetworkProjectConfigAsset.IndexOf(e => e.Prefab == prefab), position, rotation, inputAuthority);
         }
 
-        private NetworkObject Spawn(int index, NetworkObject prefab, Vector3? position, Quaternion? rotation, PlayerRef? inputAuthority)
+        private NetworkObject Spawn(int index, Vector3? position, Quaternion? rotation, PlayerRef? inputAuthority)
         {
             if (!IsRunning)
             {

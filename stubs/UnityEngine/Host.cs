@@ -42,12 +42,11 @@ namespace UnityEngine
             Engine.ignored.Clear();
             Engine.contacts.Clear();
             Engine.time = 0;
-            Engine.realtime = 0;
             Engine.frameCount = 0;
             Random.InitState(0);
         }
 
-        public static void RegisterScene(string name, Action build) => SceneManagement.SceneManager.scenes.Add((name, build));
+        public static void RegisterScene(Action build) => SceneManagement.SceneManager.scenes.Add(build);
 
         public static void Build(Action build)
         {
@@ -87,7 +86,6 @@ namespace UnityEngine
             Engine.EnsureContext();
             Engine.frameCount++;
             Engine.time += Time.deltaTime;
-            Engine.realtime += Time.fixedDeltaTime;
             foreach (MonoBehaviour mb in Engine.LiveBehaviours())
             {
                 if (mb.enabledCalled && !mb.started && !mb.destroyed && !Engine.Dying(mb))
@@ -132,7 +130,6 @@ namespace UnityEngine
         internal static int buildDepth;
         internal static int assetDepth;
         internal static double time;
-        internal static double realtime;
         internal static int frameCount;
         static readonly EngineContext context = new EngineContext();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -716,13 +713,14 @@ namespace UnityEngine
                 }
                 co.wait = wait;
                 co.resumeFrame = frameCount + 1;
+                // Time is never scaled, so real time and game time are the same.
                 if (wait is WaitForSeconds ws)
                 {
                     co.until = time + ws.seconds;
                 }
                 else if (wait is WaitForSecondsRealtime wr)
                 {
-                    co.until = realtime + wr.seconds;
+                    co.until = time + wr.seconds;
                 }
                 return;
             }
@@ -733,9 +731,8 @@ namespace UnityEngine
             switch (co.wait)
             {
                 case WaitForSeconds _:
-                    return time >= co.until - 1e-4;
                 case WaitForSecondsRealtime _:
-                    return realtime >= co.until - 1e-4;
+                    return time >= co.until - 1e-4;
                 case Coroutine c:
                     return c.done;
                 case AsyncOperation op:

@@ -166,12 +166,12 @@ namespace UnityEngine
         bool playing;
         double startedAt;
 
-        public bool isPlaying => playing && (clip == null || Engine.realtime < startedAt + clip.length - 1e-6);
+        public bool isPlaying => playing && (clip == null || Engine.time < startedAt + clip.length - 1e-6);
 
         public void Play()
         {
             playing = true;
-            startedAt = Engine.realtime;
+            startedAt = Engine.time;
         }
     }
 
@@ -188,10 +188,13 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public void SetTrigger(string name)
+        {
+        }
 
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetBool(string name, bool value)
+        {
+        }
     }
 
     public class Renderer : Component

@@ -6,7 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        internal static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
+        internal static readonly List<Action> scenes = new List<Action>();
 
         public static void LoadScene(int sceneBuildIndex)
         {
@@ -22,7 +22,7 @@ namespace UnityEngine.SceneManagement
                     Engine.Kill(go);
                 }
             }
-            Host.Build(scenes[sceneBuildIndex].build);
+            Host.Build(scenes[sceneBuildIndex]);
         }
     }
 }
