@@ -45,7 +45,7 @@ public class ActionContentUI : MonoBehaviour
 
     IEnumerator LoadImage(string imageUrl)
     {
-        UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequestTexture.GetTexture(imageUrl);
+        using UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequestTexture.GetTexture(imageUrl);
         yield return www.SendWebRequest();
 
         if (www.result == UnityEngine.Networking.UnityWebRequest.Result.Success)

@@ -44,7 +44,10 @@ public class CharacterSelect : MonoBehaviour
     public void InitializeCharacterSelectVisual()
     {
         characterNames = inventory.GetPlayerPrefabs();
-        // An existing selection wins. Otherwise "Fox" is used, or index 0 when "Fox" is absent.
+        // Ensure there are no duplicates in the character names list before an index is taken
+        RemoveDuplicateNames();
+
+        // An existing selection wins. Otherwise "Fox" is used; index 0 when the name is absent.
         if (inventory.selectedCharacter != NetworkPrefabRef.Empty)
         {
             string prefabName = inventory.GetPrefabName(inventory.selectedCharacter);
@@ -54,14 +57,11 @@ public class CharacterSelect : MonoBehaviour
         {
             // Default to "Fox" or the first character if "Fox" is not found
             currentIndex = characterNames.IndexOf("Fox");
-            if (currentIndex == -1)
-            {
-                currentIndex = 0;
-            }
         }
-
-        // Ensure there are no duplicates in the character names list
-        RemoveDuplicateNames();
+        if (currentIndex == -1)
+        {
+            currentIndex = 0;
+        }
     }
 
     // Remove duplicate names from the characterNames list
@@ -81,6 +81,10 @@ public class CharacterSelect : MonoBehaviour
     // Function to handle left button click
     private void OnLeftButtonClicked()
     {
+        if (characterNames.Count == 0)
+        {
+            return;
+        }
         // Move to the previous character
         currentIndex = (currentIndex - 1 + characterNames.Count) % characterNames.Count;
         UpdateCharacterSelection();
@@ -89,6 +93,10 @@ public class CharacterSelect : MonoBehaviour
     // Function to handle right button click
     private void OnRightButtonClicked()
     {
+        if (characterNames.Count == 0)
+        {
+            return;
+        }
         // Move to the next character
         currentIndex = (currentIndex + 1) % characterNames.Count;
         UpdateCharacterSelection();

@@ -155,9 +155,8 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
         {
             MatchIsOver = true;
             matchTimer = TickTimer.None;
-            OnGameIsOver?.Invoke();  // Notify all subscribers
             Runner.SessionInfo.IsOpen = false;
-            DetermineWinner();
+            DetermineWinner();  // Notifies all subscribers once the winner is known
         }
         
         // Register all players once the game has started
@@ -360,7 +359,8 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
 
         foreach (var playerObj in playerCharacters)
         {
-            var healthController = playerObj.GetComponent<PlayerHealthController>();
+            // A player who left may have taken their object with them
+            var healthController = playerObj != null ? playerObj.GetComponent<PlayerHealthController>() : null;
             if (healthController != null)
             {
                 if (healthController.deaths < minDeaths)
@@ -379,7 +379,7 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
         if (possibleWinners.Count == 1)
         {
             Winner = possibleWinners[0];
-            var winnerController = Runner.GetPlayerObject(Winner).GetComponent<PlayerController>();
+            var winnerController = playerCharacters.Find(playerObj => playerObj != null && playerObj.InputAuthority == Winner).GetComponent<PlayerController>();
             WinnerMessage = $"The winner is {winnerController.playerName} with {minDeaths} deaths.";
         }
         else

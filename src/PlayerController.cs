@@ -80,7 +80,7 @@ public class PlayerController : NetworkBehaviour, IBeforeUpdate
             RpcSetNickName(nickName);
         }
     }
-    [Rpc(RpcSources.StateAuthority, RpcTargets.InputAuthority)]
+    [Rpc(RpcSources.InputAuthority, RpcTargets.StateAuthority)]
     private void RpcSetNickName(NetworkString<_16> nickName)
     {
         playerName = nickName;

@@ -11,14 +11,10 @@ public class PlayerSpawner : SimulationBehaviour, IPlayerJoined
         inventory = FindObjectOfType<Inventory> ();
     }
     
-    // Called by NetworkRunner once a player joined.
+    // Called by NetworkRunner once a player joined. Each peer spawns only its own avatar, with its own selection.
     public void PlayerJoined(PlayerRef player)
     {
         if (Runner.LocalPlayer == player)
-        {
-            Runner.Spawn(inventory.selectedCharacter, Vector3.zero, Quaternion.identity, player);
-        }
-        else
         {
             Runner.Spawn(inventory.selectedCharacter, Vector3.zero, Quaternion.identity, player);
         }

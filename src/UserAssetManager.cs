@@ -32,10 +32,11 @@ public class UserAssetManager : MonoBehaviour
         // Instantiate the AssetLayerSDK object
         apiManager = new ApiManager();
 
-        // The three loads are not awaited, so they run concurrently and can finish in any order.
-        GetUserLeftActionAssets();
-        GetUserRightActionAssets();
-        GetUserAvatarAssets();
+        // The three loads run concurrently and can finish in any order; a failure in any of them is raised here.
+        await Task.WhenAll(
+            GetUserLeftActionAssets(),
+            GetUserRightActionAssets(),
+            GetUserAvatarAssets());
     }
 
     // Define the function to get user assets
@@ -198,8 +199,8 @@ public class UserAssetManager : MonoBehaviour
 
     /// <summary>
     /// Sends one randomly chosen asset from the attachDetachWalletUserId wallet to the current
-    /// user's handle. Returns null when there are no assets, no receiver, no send result, no asset
-    /// info, or an exception.
+    /// user's handle. Returns null when there are no assets, no receiver, no send result, or an
+    /// exception.
     /// </summary>
     public async Task<SendAssetResponseBody> SendRandomAsset()
     {
@@ -244,13 +245,12 @@ public class UserAssetManager : MonoBehaviour
 
             Debug.Log("Sent random asset: " + randomSendingAsset.assetId);
 
-            // Info is looked up after the send. A null result here returns null even though the
-            // asset has already been sent.
+            // Info is looked up after the send. The asset has already been sent, so a missing info
+            // is only logged and the send result is still returned.
             var soulmateLootInfo = await AssetLayerSDK.Assets.Info(new AssetInfoProps { assetId = randomAssetId });
             if (soulmateLootInfo.Item1 == null)
             {
                 Debug.LogWarning("Failed to get asset info for asset ID: " + randomAssetId);
-                return null;
             }
             else
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AssetLayer.SDK;
 using AssetLayer.SDK.Assets;
@@ -82,8 +83,12 @@ public class MatchTests
     {
         using var play = new Play();
         play.HostRoom();
+        var gameManager = GameManager;
+        var messages = new List<string>();
+        gameManager.OnGameIsOver += () => messages.Add(gameManager.WinnerMessage);
         play.Do("click readyButton", "wait 63.5");
         var screen = play.Screen();
+        Assert.Equal(new[] { "NO GAME" }, messages);
         Assert.Contains("winnerText: NO GAME", screen);
         Assert.Contains("actionButtonText: Return to Lobby", screen);
         Assert.False(Runner.SessionInfo.IsOpen);
