@@ -175,7 +175,11 @@ public class AssaultRifle : LeftAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     /// <summary>
@@ -190,7 +194,8 @@ public class AssaultRifle : LeftAction
         source.clip = clip;
         source.spatialBlend = 1; // This make it so the sound is recieved in 3D instead of linearly
         source.Play();
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

@@ -74,7 +74,11 @@ public class Block : RightAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)

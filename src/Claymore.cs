@@ -218,7 +218,11 @@ public class Claymore : RightAction
     /// </summary>
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     /// <summary>
@@ -238,9 +242,9 @@ public class Claymore : RightAction
         // Play the sound
         audioSource.Play();
 
-        // Wait for the sound to finish before destroying the temporary object
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
 
     }
 }

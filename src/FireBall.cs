@@ -102,8 +102,8 @@ public class FireBall : LeftAction
 
         if (numColliders > 0)
         {
+            // Explode, which runs in the same tick, shows the effect
             didHitSomething = true;
-            CreateExplosionVFX(transform.position);
         }
     }
 
@@ -208,7 +208,14 @@ public class FireBall : LeftAction
         }
     }
 
-    private void PlayFireSound(Vector3 position) => RpcPlayFireSound(position);
+    private void PlayFireSound(Vector3 position)
+    {
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
+    }
 
     IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
     {
@@ -225,8 +232,8 @@ public class FireBall : LeftAction
         audioSource.spatialBlend = 1f; // 3D sound
         audioSource.Play();
 
-        // Destroy the GameObject after the clip is finished
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

@@ -161,7 +161,11 @@ public class Flamethrower : LeftAction
     
     void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     System.Collections.IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -176,8 +180,8 @@ public class Flamethrower : LeftAction
         audioSource.spatialBlend = 1f; // 3D sound
         audioSource.Play();
 
-        // Wait before removing the temporary source
-        yield return new WaitForSeconds(2);
-        Destroy(tempAudioSource); // Clean up
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, 2);
+        yield break;
     }
 }

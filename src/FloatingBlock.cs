@@ -50,7 +50,14 @@ public class FloatingBlock : RightAction
         }
     }
 
-    private void PlayFireSound(Vector3 position) => RpcPlayFireSound(position);
+    private void PlayFireSound(Vector3 position)
+    {
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
+    }
 
     IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
     {

@@ -194,7 +194,14 @@ public class FreezeGrenade : RightAction
         }
     }
 
-    private void PlayFreezeSound(Vector3 position) => RpcPlayFreezeSound(position);
+    private void PlayFreezeSound(Vector3 position)
+    {
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFreezeSound(position);
+        }
+    }
 
 
     IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -212,8 +219,8 @@ public class FreezeGrenade : RightAction
         audioSource.spatialBlend = 1f; // 3D sound
         audioSource.Play();
 
-        // Destroy the GameObject after the clip is finished
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

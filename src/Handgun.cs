@@ -142,7 +142,11 @@ public class Handgun : LeftAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -154,7 +158,8 @@ public class Handgun : LeftAction
         audioSource.spatialBlend = 1f;
         audioSource.Play();
 
-        yield return new WaitForSeconds(2f);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, 2f);
+        yield break;
     }
 }

@@ -111,7 +111,11 @@ public class NormalSword : LeftAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -123,7 +127,8 @@ public class NormalSword : LeftAction
         audioSource.spatialBlend = 1f;
         audioSource.Play();
 
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

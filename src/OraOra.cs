@@ -59,7 +59,11 @@ public class OraOra : LeftAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -71,7 +75,8 @@ public class OraOra : LeftAction
         audioSource.spatialBlend = 1f;
         audioSource.Play();
 
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

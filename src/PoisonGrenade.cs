@@ -209,8 +209,11 @@ public class PoisonGrenade : RightAction
 
     private void PlayFireSound(Vector3 position)
     {
-
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -224,8 +227,8 @@ public class PoisonGrenade : RightAction
         audioSource.spatialBlend = 1; // Full 3D sound
         audioSource.Play();
 
-        // Destroy the temporary GameObject after the sound has finished playing
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

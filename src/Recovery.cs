@@ -61,8 +61,8 @@ public class Recovery : RightAction
         audioSource.spatialBlend = 1; // Full 3D sound
         audioSource.Play();
 
-        // Destroy the temporary GameObject after the sound has finished playing
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

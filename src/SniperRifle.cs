@@ -150,7 +150,11 @@ public class SniperRifle : LeftAction {
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -167,10 +171,8 @@ public class SniperRifle : LeftAction {
         audioSource.spatialBlend = 1f; // 3D sound
         audioSource.Play();
 
-        // Give the clip time to play
-        yield return new WaitForSeconds(3f);
-
-        // Destroy the temporary GameObject
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, 3f);
+        yield break;
     }
 }

@@ -76,8 +76,8 @@ public class SpeedBoost : RightAction
         // Play the sound
         audioSource.Play();
 
-        // Wait for the sound to finish before destroying the temporary object
-        yield return new WaitForSeconds(clip.length);
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, clip.length);
+        yield break;
     }
 }

@@ -160,7 +160,11 @@ public class SubmachineGun : LeftAction
 
     private void PlayFireSound(Vector3 position)
     {
-        RpcPlayFireSound(position);
+        // Only the host sends it to all, so each peer plays the sound once
+        if (Runner.IsServer)
+        {
+            RpcPlayFireSound(position);
+        }
     }
 
     private IEnumerator PlaySoundAtPosition(AudioClip clip, Vector3 position)
@@ -174,10 +178,8 @@ public class SubmachineGun : LeftAction
         audioSource.spatialBlend = 1f; // Make it a 3D sound
         audioSource.Play();
 
-        // Wait a fixed time before cleaning up
-        yield return new WaitForSeconds(3);
-
-        // Destroy the temporary GameObject
-        Destroy(tempAudioSource);
+        // A timed Destroy, so the temporary object still goes when this object is despawned first
+        Destroy(tempAudioSource, 3);
+        yield break;
     }
 }

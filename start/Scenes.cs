@@ -293,6 +293,11 @@ public static class Scenes
             {
                 field.SetValue(script, (LayerMask)(1 << (name.Contains("ground") || name.Contains("obstacle") ? GroundLayer : name.Contains("bullet") ? ActionLayer : HitboxLayer)));
             }
+            else if (field.FieldType == typeof(AudioClip))
+            {
+                // A placeholder sound of one second.
+                field.SetValue(script, AudioClip.Create(field.Name, 44100, 1, 44100, false));
+            }
             else if (field.FieldType == typeof(GameObject) && name == "trail")
             {
                 field.SetValue(script, Obj("trail", script.transform));

@@ -399,6 +399,30 @@ public class ActionTests
         Assert.Empty(Live("Teleport"));
     }
 
+    [Theory]
+    [InlineData("HandgunC", "Bomb", "Fire1")]
+    [InlineData("AssaultRifleC", "Bomb", "Fire1")]
+    [InlineData("SubmachinegunC", "Bomb", "Fire1")]
+    [InlineData("SniperRifleC", "Bomb", "Fire1")]
+    [InlineData("ShotgunC", "Bomb", "Fire1")]
+    [InlineData("ShortSwordD", "Bomb", "Fire1")]
+    [InlineData("Flamethrower", "Bomb", "Fire1")]
+    [InlineData("FireBall", "Bomb", "Fire1")]
+    [InlineData("HandgunC", "Claymore", "Fire2")]
+    [InlineData("HandgunC", "Recovery", "Fire2")]
+    public void AnActionsSoundIsRemovedAfterItsTimeThoughTheActionIsDespawnedFirst(string left, string right, string button)
+    {
+        using var play = Match(left, right);
+        Aim(play, -3, 0);
+        Fire(play, button);
+        BobWalksTo(play, -7.3f);
+        Assert.NotEmpty(Sounds());
+        play.Do("wait 3");
+        Assert.Empty(Sounds());
+    }
+
+    private static GameObject[] Sounds() => Object.FindObjectsOfType<AudioSource>().Where(s => s.name == "TempAudioSource").Select(s => s.gameObject).ToArray();
+
     [Fact]
     public void InvisibleHidesThePeerForFiveSeconds()
     {
