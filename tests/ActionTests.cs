@@ -421,7 +421,7 @@ public class ActionTests
         Assert.Empty(Sounds());
     }
 
-    private static GameObject[] Sounds() => Object.FindObjectsOfType<AudioSource>().Where(s => s.name == "TempAudioSource").Select(s => s.gameObject).ToArray();
+    private static AudioSource[] Sounds() => Object.FindObjectsOfType<AudioSource>().Where(s => s.name == "TempAudioSource").ToArray();
 
     [Fact]
     public void InvisibleHidesThePeerForFiveSeconds()
