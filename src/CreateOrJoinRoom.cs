@@ -46,7 +46,7 @@ public class CreateOrJoinRoom : LobbyPanelBase
     public GameObject roomEntryPrefab;
     private NetworkRunnerController networkRunnerController;
     [SerializeField]
-    private LoadingCavnasController loadingCanvasControllerPrefab;
+    private LoadingCanvasController loadingCanvasControllerPrefab;
 
     void Awake()
     {

@@ -7,7 +7,7 @@ using UnityEngine;
 public class LobbyUIManager : MonoBehaviour
 {
     [SerializeField]
-    private LoadingCavnasController loadingCanvasControllerPrefab;
+    private LoadingCanvasController loadingCanvasControllerPrefab;
     [SerializeField]
     private LobbyPanelBase[] lobbyPanels;
 

@@ -83,7 +83,7 @@ public static class Scenes
         var loadingCanvas = Host.Prefab("LoadingCanvas", go =>
         {
             go.AddComponent<Canvas>();
-            go.AddComponent<LoadingCavnasController>();
+            go.AddComponent<LoadingCanvasController>();
             Text("loadingText", go.transform).text = "Loading...";
         });
 
@@ -116,10 +116,10 @@ public static class Scenes
             "button3", Btn("button3", createRoomPanel.transform), "button4", Btn("button4", createRoomPanel.transform),
             "defaultButtonBGSprite", Blank("default"), "selectedButtonBGSprite", Blank("selected"),
             "roomListPanel", Obj("roomListPanel", roomPanel.transform), "roomEntryPrefab", roomEntry,
-            "loadingCanvasControllerPrefab", loadingCanvas.GetComponent<LoadingCavnasController>());
+            "loadingCanvasControllerPrefab", loadingCanvas.GetComponent<LoadingCanvasController>());
 
         Wire(Obj("LobbyUIManager").AddComponent<LobbyUIManager>(),
-            "loadingCanvasControllerPrefab", loadingCanvas.GetComponent<LoadingCavnasController>(),
+            "loadingCanvasControllerPrefab", loadingCanvas.GetComponent<LoadingCanvasController>(),
             "lobbyPanels", new LobbyPanelBase[] { nickPanel, roomPanel });
         Music("lobby theme");
     }

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A canvas shown while a game is being started and hidden when the start ends.
 /// </summary>
-public class LoadingCavnasController : MonoBehaviour
+public class LoadingCanvasController : MonoBehaviour
 {
     private Canvas canvas;
     private NetworkRunnerController networkRunnerController;
