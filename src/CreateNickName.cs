@@ -7,10 +7,9 @@ using UnityEngine.UI;
 /// Panel for viewing and changing the local player's nickname through the NetworkRunnerController.
 /// </summary>
 public class CreateNickName : LobbyPanelBase
-
+{
     #region Vars
 
-{
     [Header("CreateNickNamePanel Vars")]
     [SerializeField] private TMP_Text playerNickNameTMP = null; // Text for local player nickname
     [SerializeField] private TMP_InputField inputField = null;  // Input field for nickname
@@ -18,7 +17,7 @@ public class CreateNickName : LobbyPanelBase
     [SerializeField] private GameObject incorrectChangeNickNameLabel = null;
     [SerializeField] private TMP_Text changeErrorText = null;
     [SerializeField] private Button changeNicknameBtn = null;
-    private const int MAX_CHAR_FOR_NICKNAME = 1;
+    private const int MIN_CHAR_FOR_NICKNAME = 1;
 
 
     #endregion
@@ -39,14 +38,14 @@ public class CreateNickName : LobbyPanelBase
         inputField.text = GlobalManagers.Instance.NetworkRunnerController.LocalPlayerNickname;
     }
 
-    public int GetMaxCharForNickname()
+    public int GetMinCharForNickname()
     {
-        return MAX_CHAR_FOR_NICKNAME;
+        return MIN_CHAR_FOR_NICKNAME;
     }
 
     private void Start()
     {
-        // Stays disabled until the input changes to at least MAX_CHAR_FOR_NICKNAME characters,
+        // Stays disabled until the input changes to at least MIN_CHAR_FOR_NICKNAME characters,
         // which is one.
         changeNicknameBtn.interactable = false;
         changeNicknameBtn.onClick.AddListener(OnClickCreateNickname);
@@ -56,7 +55,7 @@ public class CreateNickName : LobbyPanelBase
 
     private void OnInputValueChanged(string arg0)
     {
-        changeNicknameBtn.interactable = arg0.Length >= MAX_CHAR_FOR_NICKNAME;
+        changeNicknameBtn.interactable = arg0.Length >= MIN_CHAR_FOR_NICKNAME;
     }
 
     private void OnClickCreateNickname()

@@ -16,7 +16,7 @@ public class CreateOrJoinRoom : LobbyPanelBase
     /// Minimum room-name length in characters; the create button's enabled state and CreateRoom
     /// both check against it.
     /// </summary>
-    [SerializeField] private const int MAX_CHAR_FOR_ROOMNAME = 2;
+    [SerializeField] private const int MIN_CHAR_FOR_ROOMNAME = 2;
     [Header("CreateRoomPanel Vars")]
     [SerializeField] private GameObject createRoomPanel;
     [SerializeField] private TMP_InputField createRoomInputField;
@@ -122,7 +122,7 @@ public class CreateOrJoinRoom : LobbyPanelBase
     private void CreateRoom(GameMode mode, string field)
     {
         // Repeats the button's length check; names that are too short do nothing.
-        if (field.Length >= MAX_CHAR_FOR_ROOMNAME)
+        if (field.Length >= MIN_CHAR_FOR_ROOMNAME)
         {
             networkRunnerController.StartGame(mode, field, numberOfPlayers);
         }
@@ -148,7 +148,7 @@ public class CreateOrJoinRoom : LobbyPanelBase
 
     void OnInputValueChanged(string arg0)
     {
-        createAndJoinRoomBtn.interactable = arg0.Length >= MAX_CHAR_FOR_ROOMNAME;
+        createAndJoinRoomBtn.interactable = arg0.Length >= MIN_CHAR_FOR_ROOMNAME;
     }
 
     public void CreateRoomList(List<SessionInfo> sessionList)

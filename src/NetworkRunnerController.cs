@@ -27,7 +27,7 @@ public class NetworkRunnerController : MonoBehaviour, INetworkRunnerCallbacks
 
     public bool SetPlayerNickname(string nickname)
     {
-        if (nickname.Length < GlobalManagers.Instance.CreateNickName.GetMaxCharForNickname())
+        if (nickname.Length < GlobalManagers.Instance.CreateNickName.GetMinCharForNickname())
         {
             return false;
         }
