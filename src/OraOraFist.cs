@@ -2,7 +2,7 @@ using Fusion;
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class OraOraFist : NetworkBehaviour {
+public class OraOraFist : NetworkBehaviour {
     [SerializeField]
     private int dmg = 3;
     [SerializeField]
@@ -25,8 +25,8 @@ public partial class OraOraFist : NetworkBehaviour {
 
     public override void Spawned()
     {
-        this.coll = base.GetComponent<Collider>();
-        this.lifeTimeTimer = TickTimer.CreateFromSeconds(base.Runner, 0.5f);
+        coll = GetComponent<Collider>();
+        lifeTimeTimer = TickTimer.CreateFromSeconds(Runner, 0.5f);
     }
 
     public void SetDirection(Vector3 dir)
@@ -36,25 +36,25 @@ public partial class OraOraFist : NetworkBehaviour {
 
     public override void FixedUpdateNetwork()
     {
-        if (!(bool)this.didHitSomething)
+        if (!didHitSomething)
         {
-            this.CheckIfWeHitAPlayer();
+            CheckIfWeHitAPlayer();
         }
-        if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
+        if (!lifeTimeTimer.ExpiredOrNotRunning(Runner) && !didHitSomething)
         {
-            base.transform.Translate(direction * this.moveSpeed * base.Runner.DeltaTime, Space.World);
+            transform.Translate(direction * moveSpeed * Runner.DeltaTime, Space.World);
         }
-        if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
+        if (lifeTimeTimer.Expired(Runner) || didHitSomething)
         {
-            this.lifeTimeTimer = TickTimer.None;
-            base.Runner.Despawn(base.Object);
+            lifeTimeTimer = TickTimer.None;
+            Runner.Despawn(Object);
         }
-        base.transform.position = new Vector2(base.transform.position.x, base.transform.position.y);
+        transform.position = new Vector2(transform.position.x, transform.position.y);
     }
 
     private void CheckIfWeHitAPlayer()
     {
-        base.Runner.LagCompensation.OverlapBox(base.transform.position, coll.bounds.size, Quaternion.identity, base.Object.InputAuthority, hits, playerLayerMask);
+        Runner.LagCompensation.OverlapBox(transform.position, coll.bounds.size, Quaternion.identity, Object.InputAuthority, hits, playerLayerMask);
         if (hits.Count > 0)
         {
             foreach (LagCompensatedHit hit in hits)
@@ -62,13 +62,13 @@ public partial class OraOraFist : NetworkBehaviour {
                 if (hit.Hitbox != null)
                 {
                     PlayerController player = hit.Hitbox.GetComponentInParent<PlayerController>();
-                    if (player.Object.InputAuthority.PlayerId != base.Object.InputAuthority.PlayerId && player.PlayerIsAlive)
+                    if (player.Object.InputAuthority.PlayerId != Object.InputAuthority.PlayerId && player.PlayerIsAlive)
                     {
-                        if (base.Runner.IsServer)
+                        if (Runner.IsServer)
                         {
                             int damage = dmg + UnityEngine.Random.Range(-dmgOffset, dmgOffset);
                             player.GetComponent<PlayerHealthController>().Rpc_ReducePlayerHealth(damage);
-                            CreateHitVFX(this.transform.position);
+                            CreateHitVFX(transform.position);
                         }
                         didHitSomething = true;
                         break;
@@ -80,10 +80,10 @@ public partial class OraOraFist : NetworkBehaviour {
 
     private void CreateHitVFX(Vector3 position)
     {
-        if (base.Runner.IsServer)
+        if (Runner.IsServer)
         {
-            var temp = base.Runner.Spawn(fistHitPlayerVFX, position, Quaternion.identity, base.Object.InputAuthority);
-            temp.gameObject.transform.SetParent(null);
+            var spawnedVFX = Runner.Spawn(fistHitPlayerVFX, position, Quaternion.identity, Object.InputAuthority);
+            spawnedVFX.gameObject.transform.SetParent(null);
         }
     }
 }

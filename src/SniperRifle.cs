@@ -40,8 +40,8 @@ public class SniperRifle : LeftAction {
 
     public override void Spawned()
     {
-        this.coll = base.GetComponent<Collider>();
-        this.lifeTimeTimer = TickTimer.CreateFromSeconds(base.Runner, lifeTimeAmount);
+        coll = GetComponent<Collider>();
+        lifeTimeTimer = TickTimer.CreateFromSeconds(Runner, lifeTimeAmount);
         PlayFireSound(transform.position);
     }
 
@@ -62,21 +62,21 @@ public class SniperRifle : LeftAction {
 
     public override void FixedUpdateNetwork()
     {
-        if (!(bool)this.didHitSomething)
+        if (!didHitSomething)
         {
-            this.CheckIfHitGround();
-            this.CheckIfWeHitAPlayer();
+            CheckIfHitGround();
+            CheckIfWeHitAPlayer();
         }
-        if (!this.lifeTimeTimer.ExpiredOrNotRunning(base.Runner) && !(bool)this.didHitSomething)
+        if (!lifeTimeTimer.ExpiredOrNotRunning(Runner) && !didHitSomething)
         {
-            base.transform.Translate(base.transform.right * this.moveSpeed * base.Runner.DeltaTime, Space.World);
+            transform.Translate(transform.right * moveSpeed * Runner.DeltaTime, Space.World);
         }
-        if (this.lifeTimeTimer.Expired(base.Runner) || (bool)this.didHitSomething)
+        if (lifeTimeTimer.Expired(Runner) || didHitSomething)
         {
-            this.lifeTimeTimer = TickTimer.None;
-            base.Runner.Despawn(base.Object);
+            lifeTimeTimer = TickTimer.None;
+            Runner.Despawn(Object);
         }
-        base.transform.position = new Vector2(base.transform.position.x, base.transform.position.y);
+        transform.position = new Vector2(transform.position.x, transform.position.y);
     }
 
     private void CheckIfHitGround()
@@ -84,18 +84,18 @@ public class SniperRifle : LeftAction {
         Collider[] hitColliders = new Collider[10];
         Quaternion rotation = Quaternion.identity;
 
-        var physicsScene = base.Runner.GetPhysicsScene();
-        int count = physicsScene.OverlapBox(base.transform.position, coll.bounds.size, hitColliders, rotation, groundLayerMask);
+        var physicsScene = Runner.GetPhysicsScene();
+        int count = physicsScene.OverlapBox(transform.position, coll.bounds.size, hitColliders, rotation, groundLayerMask);
         if (count > 0)
         {
             didHitSomething = true;
-            CreateHitGroundVFX(this.transform.position);
+            CreateHitGroundVFX(transform.position);
         }
     }
 
     private void CheckIfWeHitAPlayer()
     {
-        base.Runner.LagCompensation.OverlapBox(base.transform.position, coll.bounds.size, Quaternion.identity, base.Object.InputAuthority, hits, playerLayerMask);
+        Runner.LagCompensation.OverlapBox(transform.position, coll.bounds.size, Quaternion.identity, Object.InputAuthority, hits, playerLayerMask);
         if (hits.Count > 0)
         {
             foreach (LagCompensatedHit hit in hits)
@@ -103,14 +103,14 @@ public class SniperRifle : LeftAction {
                 if (hit.Hitbox != null)
                 {
                     PlayerController player = hit.Hitbox.GetComponentInParent<PlayerController>();
-                    if (player.Object.InputAuthority.PlayerId != base.Object.InputAuthority.PlayerId && player.PlayerIsAlive)
+                    if (player.Object.InputAuthority.PlayerId != Object.InputAuthority.PlayerId && player.PlayerIsAlive)
                     {
-                        if (base.Runner.IsServer)
+                        if (Runner.IsServer)
                         {
                             int damage = dmg + UnityEngine.Random.Range(-dmgOffset, dmgOffset);
                             player.GetComponent<PlayerHealthController>().Rpc_ReducePlayerHealth(damage);
                             // Explosion (when hitting the player)
-                            CreateExplosionVFX(this.transform.position);
+                            CreateExplosionVFX(transform.position);
                         }
                         didHitSomething = true;
                         break;
@@ -123,19 +123,19 @@ public class SniperRifle : LeftAction {
     private void CreateExplosionVFX(Vector3 position)
     {
         // Only run on the server
-        if (base.Runner.IsServer)
+        if (Runner.IsServer)
         {
-            var temp = base.Runner.Spawn(bulletHitPlayerVFX, position, Quaternion.identity, base.Object.InputAuthority);
-            temp.gameObject.transform.SetParent(null);
+            var spawnedVFX = Runner.Spawn(bulletHitPlayerVFX, position, Quaternion.identity, Object.InputAuthority);
+            spawnedVFX.gameObject.transform.SetParent(null);
         }
     }
 
     private void CreateHitGroundVFX(Vector3 position)
     {
         // Only run on the server
-        if (base.Runner.IsServer)
+        if (Runner.IsServer)
         {
-            base.Runner.Spawn(bulletHitGroundVFX, position, Quaternion.identity, base.Object.InputAuthority);
+            Runner.Spawn(bulletHitGroundVFX, position, Quaternion.identity, Object.InputAuthority);
         }
     }
 
