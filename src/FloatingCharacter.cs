@@ -26,7 +26,7 @@ public class FloatingCharacter : MonoBehaviour
     }
     private void CheckForNonGroundCollisions()
     {
-        Collider[] collisions = Physics.OverlapBox(collider.bounds.center, collider.bounds.extents, Quaternion.identity, (int)~groundLayerMask);
+        Collider[] collisions = Physics.OverlapBox(collider.bounds.center, collider.bounds.extents, Quaternion.identity, ~groundLayerMask);
         foreach(var coll in collisions)
         {
             Physics.IgnoreCollision(collider, coll);

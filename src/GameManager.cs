@@ -347,7 +347,7 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
     {
         if (playerCharacters.Count == 1)
         {
-            WinnerMessage = $"NO GAME";
+            WinnerMessage = "NO GAME";
             matchTimer = TickTimer.None;
             MatchIsOver = true;
             OnGameIsOver?.Invoke();

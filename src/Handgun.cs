@@ -126,7 +126,7 @@ public class Handgun : LeftAction
         if (Runner.IsServer)
         {
             // Spawn in vfx to display on Client 
-            var spawnedVFX = Runner.Spawn(bulletHitGroundVFX, position, Quaternion.identity, Object.InputAuthority);
+            Runner.Spawn(bulletHitGroundVFX, position, Quaternion.identity, Object.InputAuthority);
         }
     }
 

@@ -231,8 +231,6 @@ public class PlayerController : NetworkBehaviour, IBeforeUpdate
             HorizontalInput = horizontal,
             GunPivotRotation = playerWeaponController.LocalQuaternionPivotRot
         };
-        data.HorizontalInput = horizontal;
-        data.GunPivotRotation = playerWeaponController.LocalQuaternionPivotRot;
         data.MousePosition = new Vector2(screenMousePos.x, screenMousePos.y);
         data.NetworkButtons.Set(PlayerInputButtons.Jetpack, Input.GetKey(KeyCode.Space));
         data.NetworkButtons.Set(PlayerInputButtons.Shoot, Input.GetButton("Fire1"));

@@ -9,9 +9,6 @@ public class PreventRotation : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Get the transform component of the GameObject
-        Transform transform = gameObject.transform;
-
         // Keep the rotation fixed at (-90, 0, 0)
         transform.rotation = Quaternion.Euler(-90, 0, 0);
     }

@@ -270,7 +270,6 @@ public class UserAssetManager : MonoBehaviour
 
     public async Task<AssetLayer.SDK.Users.User> GetPlayer()
     {
-        var AssetUserInfo = await AssetLayerSDK.Users.GetUser();
-        return AssetUserInfo;
+        return await AssetLayerSDK.Users.GetUser();
     }
 }
