@@ -92,10 +92,10 @@ public class Flamethrower : LeftAction
 
     void CheckIfHitGround()
     {
-        Collider[] _col = new Collider[10];
-        Quaternion _rot = Quaternion.identity;
-        PhysicsScene _physicsScene = Runner.GetPhysicsScene();
-        if (_physicsScene.OverlapBox(transform.position, coll.bounds.size, _col, _rot, groundLayerMask) > 0)
+        Collider[] results = new Collider[10];
+        Quaternion orientation = Quaternion.identity;
+        PhysicsScene physicsScene = Runner.GetPhysicsScene();
+        if (physicsScene.OverlapBox(transform.position, coll.bounds.size, results, orientation, groundLayerMask) > 0)
         {
             didHitSomething = true;
             CreateHitGroundVFX(transform.position);
@@ -117,12 +117,12 @@ public class Flamethrower : LeftAction
 
                 PlayerController player = hit.Hitbox.GetComponentInParent<PlayerController>();
 
-                bool sameTeam = player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId;
+                bool isShooter = player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId;
 
-                if (sameTeam)
+                if (isShooter)
                     continue;
 
-                if (!sameTeam)
+                if (!isShooter)
                 {
                     if (player.PlayerIsAlive)
                     {

@@ -175,9 +175,9 @@ public class GameManager : NetworkBehaviour, IPlayerLeft, IPlayerJoined
         playerUserIds.Clear(); // Clear previous user IDs
         foreach (var player in Runner.ActivePlayers)
         {
-            if (!Runner.TryGetPlayerObject(player, out var player_controller)) continue;
-            playerCharacters.Add(player_controller);
-            Debug.Log($"-----{player_controller} fetch   -----");
+            if (!Runner.TryGetPlayerObject(player, out var playerObject)) continue;
+            playerCharacters.Add(playerObject);
+            Debug.Log($"-----{playerObject} fetch   -----");
 
             // Retrieve the player's user ID and add it to the list
             var userAssetManager = FindFirstObjectByType<UserAssetManager>();

@@ -33,14 +33,14 @@ public class GroundFireEffect : NetworkBehaviour
 
                 PlayerController player = hit.Hitbox.GetComponentInParent<PlayerController>();
 
-                bool sameTeam = player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId;
+                bool isShooter = player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId;
 
                 // Continue rather than stop, so the owner standing in the fire does not shield
                 // opponents.
-                if (sameTeam)
+                if (isShooter)
                     continue;
 
-                if (!sameTeam)
+                if (!isShooter)
                 {
                     if (player.PlayerIsAlive)
                     {

@@ -66,8 +66,8 @@ public class Handgun : LeftAction
         Quaternion orientation = Quaternion.identity;
 
         PhysicsScene physicsScene = Runner.GetPhysicsScene();
-        int colisions = physicsScene.OverlapBox(transform.position, coll.bounds.size, results, orientation, groundLayerMask);
-        if (colisions > 0)
+        int collisions = physicsScene.OverlapBox(transform.position, coll.bounds.size, results, orientation, groundLayerMask);
+        if (collisions > 0)
         {
             // Hit a Wall 
             didHitSomething = true;
@@ -87,7 +87,7 @@ public class Handgun : LeftAction
                     PlayerController player = target.Hitbox.GetComponentInParent<PlayerController>();
                     if (player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId || player.PlayerIsAlive == false)
                     {
-                        // Dont Hit Rider who had ducth to the bullet
+                        // Don't hit the player who fired it
                         // Or a player who is not alive 
                         continue;
                     }

@@ -66,7 +66,7 @@ public class NormalSword : LeftAction
                     PlayerController player = target.Hitbox.GetComponentInParent<PlayerController>();
                     if(player.Object.InputAuthority.PlayerId == Object.InputAuthority.PlayerId || player.PlayerIsAlive == false)
                     {
-                        // Dont Hit Rider who had ducth to the bullet
+                        // Don't hit the player who swung it
                         // Or a player who is not alive 
                         continue; // lets keep going incase theres more 
                     }

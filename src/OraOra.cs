@@ -23,12 +23,12 @@ public class OraOra : LeftAction
 
     private void FireOraOra()
     {
-        FirePunchs();
+        FirePunches();
         PlayFireSound(transform.position);
         Runner.Despawn(Object, false);
     }
 
-    private void FirePunchs()
+    private void FirePunches()
     {
         PlayerData input;
         if (Runner.TryGetInputForPlayer<PlayerData>(Object.InputAuthority, out input))
@@ -37,9 +37,9 @@ public class OraOra : LeftAction
             {
                 Vector2 direction = (input.MousePosition - new Vector2(transform.position.x, transform.position.y)).normalized;
                 Vector3 spawnPosOffset = new Vector3(-0.5f, Random.Range(-0.5f, 0.5f), Random.Range(-0.3f, 0.3f));
-                Vector3 spawnpos = transform.position + transform.TransformDirection(spawnPosOffset);
+                Vector3 spawnPos = transform.position + transform.TransformDirection(spawnPosOffset);
 
-                OraOraFist fist = Runner.Spawn(oraoraFistPrefab, spawnpos, Quaternion.LookRotation(new Vector3(direction.x, direction.y, 0)), Object.InputAuthority).GetComponent<OraOraFist>();
+                OraOraFist fist = Runner.Spawn(oraoraFistPrefab, spawnPos, Quaternion.LookRotation(new Vector3(direction.x, direction.y, 0)), Object.InputAuthority).GetComponent<OraOraFist>();
                 fist.SetDirection(new Vector3(direction.x, direction.y, 0));
 
             }

@@ -159,7 +159,7 @@ public class PoisonGrenade : RightAction
                     if (detectedPlayer.PlayerIsAlive)
                     {
                         didHitPlayer = true;
-                        TakePoisone(detectedPlayer, 5, 8);
+                        TakePoison(detectedPlayer, 5, 8);
                     }
                 }
             }
@@ -182,7 +182,7 @@ public class PoisonGrenade : RightAction
 
     }
 
-   private void TakePoisone(PlayerController player, int damage, int duration)
+   private void TakePoison(PlayerController player, int damage, int duration)
     {
         if (Runner.IsServer)
         {
