@@ -21,14 +21,14 @@ public class ClaimBonusPanel : MonoBehaviour
         returnToLobbyButton.onClick.AddListener(ReturnToLobby);
 
         userAssetManager = GameObject.FindObjectOfType<UserAssetManager>();
-        OpenSelectActionPanel();
+        OpenClaimBonusPanel();
     }
 
 
     /// <summary>
-    /// ポップアップを開いて、アクションを選択するUIを表示する
+    /// ポップアップを開いて、ボーナスを受け取る
     /// </summary>
-    void OpenSelectActionPanel(){
+    void OpenClaimBonusPanel(){
         gameObject.SetActive(true);
         gameObject.transform.DOScale(new Vector3(1f, 1f, 1f), 0.2f).SetEase(Ease.OutBack);
         ClaimBonus();
